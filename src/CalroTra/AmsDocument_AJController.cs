@@ -17,7 +17,7 @@ namespace CalroTra
     /// <summary>
     /// Summary description for AmsDocument_AJController
     /// </summary>
-    public class AmsDocument_AJController : Page.GridMiniUIListController
+    public class AmsDocument_AJController : WebPage.Page.GridMiniUIListController
     {
         private StringBuilder data;
         public int _level;
@@ -1924,7 +1924,7 @@ namespace CalroTra
 
             if (yjdguid == "" || type != "yjd") sqlwhere += " and (备注 in (" + xmSql + satewhere + ") or 备注 in (" + xmDelSql + satewhere + "))";
             #endregion 处理条件区
-            ds = SQLCommon.GetPageData(table, idname, orderby, "*", l, s, sqlwhere, ref result, splist.ToArray());
+            ds = SQLCommon.GetPageData(table, idname, orderby, "*", l, s, sqlwhere, out result, splist.ToArray());
             if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
             {
                 return msg(false, "没有记录！");
@@ -2077,7 +2077,7 @@ namespace CalroTra
                 sqlwhere += " and ISNULL(ajguid,'')=''";
             }
             #endregion 处理条件区
-            ds = SQLCommon.GetPageData(table, idname, orderby, "*", l, s, sqlwhere, ref result, splist.ToArray());
+            ds = SQLCommon.GetPageData(table, idname, orderby, "*", l, s, sqlwhere, out result, splist.ToArray());
             if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
             {
                 return msg(false, "没有记录！");

@@ -2043,7 +2043,7 @@ namespace CalroTra
             }
             if (yjdguid == "" || type != "yjd")
                 sqlwhere += " and (备注 in (" + name + sqlWhere + ") or 备注 in (" + nameDel + sqlWhere + "))";
-            ds = DBUtility.SQLCommon.GetPageData(table, idname, orderby, "*", pagesize, pageindex, sqlwhere, ref result, splist.ToArray());
+            ds = DBUtility.SQLCommon.GetPageData(table, idname, orderby, "*", pagesize, pageindex, sqlwhere, out result, splist.ToArray());
             if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
             {
                 msg(false, "没有记录！");
@@ -2132,7 +2132,7 @@ namespace CalroTra
                     sqlwhere += " and 移交单编号 = '" + SqlEscape(yjdbh) + "'";
                 sqlwhere += " and ajguid is null";
             }
-            ds = DBUtility.SQLCommon.GetPageData(table, idname, orderby, "*", pagesize, pageindex, sqlwhere, ref result, splist.ToArray());
+            ds = DBUtility.SQLCommon.GetPageData(table, idname, orderby, "*", pagesize, pageindex, sqlwhere, out result, splist.ToArray());
             if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
             {
                 msg(false, "没有记录！");

@@ -1,0 +1,64 @@
+-- departments: root 公司总部 (Father_GUID '0'), children 办公室/生产部/技术部; Tree = GUID path
+insert into DB_DEPARTMENT (GUID, DWMC, DWDM, Father_ID, Father_GUID, Tree) values ('d0000000-0000-0000-0000-000000000001', '公司总部', 'GSZB', 0, '0', 'd0000000-0000-0000-0000-000000000001')
+GO
+insert into DB_DEPARTMENT (GUID, DWMC, DWDM, Father_ID, Father_GUID, Tree) values ('d0000000-0000-0000-0000-000000000002', '办公室', 'BGS', 1, 'd0000000-0000-0000-0000-000000000001', 'd0000000-0000-0000-0000-000000000001,d0000000-0000-0000-0000-000000000002'), ('d0000000-0000-0000-0000-000000000003', '生产部', 'SCB', 1, 'd0000000-0000-0000-0000-000000000001', 'd0000000-0000-0000-0000-000000000001,d0000000-0000-0000-0000-000000000003'), ('d0000000-0000-0000-0000-000000000004', '技术部', 'JSB', 1, 'd0000000-0000-0000-0000-000000000001', 'd0000000-0000-0000-0000-000000000001,d0000000-0000-0000-0000-000000000004')
+GO
+-- users
+insert into USERMNG (GUID, 登录名, 姓名, 单位名称, 单位代码, 联系电话, 二级部门代码, 二级部门名称, 角色, 涉密级别, 功能代码, 禁止) values ('a0000000-0000-0000-0000-000000000001', 'dagly', '王档案', '办公室', 'BGS', '13800000001', 'BGS', '办公室', '档案管理员', '核心', '''DAJY_EJGL''', 0), ('a0000000-0000-0000-0000-000000000002', 'zhangsan', '张三', '生产部', 'SCB', '13800000002', 'SCB', '生产部', '普通用户', '一般', '''DAJY_EJGL''', 0), ('a0000000-0000-0000-0000-000000000003', 'lisi', '李四', '技术部', 'JSB', '13800000003', 'JSB', '技术部', '普通用户', '非密', '', 0)
+GO
+-- role → visible second-level departments
+insert into AMS_ROLE_EJBM (角色名, 二级部门代码) values ('档案管理员', 'BGS'), ('档案管理员', 'SCB'), ('档案管理员', 'JSB')
+GO
+-- global upload types
+insert into DocUserFileType (UserID, FileType) values (0, '.pdf'), (0, '.doc'), (0, '.docx'), (0, '.jpg'), (0, '.xls'), (0, '.xlsx')
+GO
+-- 密级 and file-type dictionaries, serial-number rules
+insert into shuxing (路径, 名称) values ('MJ', '密级')
+GO
+insert into jiedian (sid, 名称, SerNum) select id, '非密', 1 from shuxing where 路径='MJ'
+GO
+insert into jiedian (sid, 名称, SerNum) select id, '内部', 2 from shuxing where 路径='MJ'
+GO
+insert into jiedian (sid, 名称, SerNum) select id, '秘密', 3 from shuxing where 路径='MJ'
+GO
+insert into jiedian (sid, 名称, SerNum) select id, '机密', 4 from shuxing where 路径='MJ'
+GO
+insert into shuxing (路径, 名称) values ('WJLX', '文件类型')
+GO
+insert into jiedian (sid, 名称, SerNum) select id, '.pdf', 1 from shuxing where 路径='WJLX'
+GO
+insert into jiedian (sid, 名称, SerNum) select id, '.doc', 2 from shuxing where 路径='WJLX'
+GO
+insert into jiedian (sid, 名称, SerNum) select id, '.docx', 3 from shuxing where 路径='WJLX'
+GO
+insert into jiedian (sid, 名称, SerNum) select id, '.jpg', 4 from shuxing where 路径='WJLX'
+GO
+insert into SERNUMRULE (类型, 格式) values ('档案二级移交单', 'YJD-{项目号}-')
+GO
+insert into SERNUMRULE (类型, 格式) values ('档案二级移交单-个人', 'YJD-{登录名}-')
+GO
+
+-- == configuration (issue 3) ==
+
+-- == end configuration ==
+
+
+-- == workflow (issue 4) ==
+
+-- == end workflow ==
+
+
+-- == AJ (issue 5) ==
+
+-- == end AJ ==
+
+
+-- == File (issue 6) ==
+
+-- == end File ==
+
+
+-- == Person (issue 7) ==
+
+-- == end Person ==
+
