@@ -77,6 +77,20 @@ GO
 
 
 -- == workflow (issue 4) ==
+-- workflow definitions (流程编号 = lcbh; SID = 二级部门代码, 'default' serves the rest; 表单 = form table, 编号列 = its number column), nodes, tasks
+-- task: Workstatus 1 已办 / 2 待办 / 3 在办; Delflag 0 = deleted or withdrawn (执行结果 撤回); 属性 普通 / 知会 / 驳回; 办理人 = login name
+create table WORKFLOW (ID int identity(1,1) primary key, 流程编号 nvarchar(50), SID nvarchar(50), 流程名称 nvarchar(200), 表单 nvarchar(200), 编号列 nvarchar(200))
+GO
+create table WORKFLOWNODE (ID int identity(1,1) primary key, 流程ID int, 节点名称 nvarchar(200), 起始节点 nvarchar(10), 属性 nvarchar(50), 办理角色 nvarchar(200), 序号 int)
+GO
+create table WORKFLOWTASK (ID int identity(1,1) primary key, 流程ID int, 表单guid nvarchar(50), 编号 nvarchar(200), 任务名称 nvarchar(200), 起始节点 nvarchar(10), 属性 nvarchar(50), 办理人 nvarchar(200), Workstatus int, Delflag int default 1, 执行结果 nvarchar(50), 创建时间 datetime default getdate())
+GO
+-- messages (SendMSG.SendMessage)
+create table SYS_MESSAGE (ID int identity(1,1) primary key, 类别 nvarchar(200), 发送人 nvarchar(200), 接收人 nvarchar(200), 内容 nvarchar(max), 发送时间 datetime default getdate(), 已读 int default 0)
+GO
+-- borrowing-request items; 当前阶段 = node of the request's latest live task
+create view V_erBorrow as select jy.ID as id, jy.ID as jyID, jy.PGguid, wj.项目号, wj.项目名称, wj.案卷号, wj.案卷标题, wj.文件编号, wj.文件名称, wj.创建时间, ap.编号, (select top 1 t.任务名称 from WORKFLOWTASK t where t.表单guid = ap.guid and t.Delflag <> 0 order by t.ID desc) as 当前阶段 from AMS_Document_jieyue jy inner join AMS_Document_WJ wj on wj.guid = jy.wjguid inner join AMS_Document_WJ_apply ap on ap.guid = jy.PGguid
+GO
 
 -- == end workflow ==
 

@@ -44,6 +44,18 @@ GO
 
 
 -- == workflow (issue 4) ==
+-- workflows: 0-11 二级借阅 (form AMS_Document_WJ_apply), 0-12 档案移交接收 (form AMS_DOCUMENT_YJ, BorrowInfo.defaultborrowworkflowname)
+insert into WORKFLOW (流程编号, SID, 流程名称, 表单, 编号列) values ('0-11', 'default', '二级借阅', 'AMS_Document_WJ_apply', '编号'), ('0-12', 'default', '档案移交接收', 'AMS_DOCUMENT_YJ', '移交单编号')
+GO
+insert into WORKFLOWNODE (流程ID, 节点名称, 起始节点, 属性, 办理角色, 序号) select ID, '申请', '是', '普通', '', 1 from WORKFLOW
+GO
+insert into WORKFLOWNODE (流程ID, 节点名称, 起始节点, 属性, 办理角色, 序号) select ID, '借阅审核', '否', '普通', '档案管理员', 2 from WORKFLOW where 流程编号 = '0-11'
+GO
+insert into WORKFLOWNODE (流程ID, 节点名称, 起始节点, 属性, 办理角色, 序号) select ID, '归档处事审核意见', '否', '普通', '档案管理员', 2 from WORKFLOW where 流程编号 = '0-12'
+GO
+-- form numbers (WorkflowControl.GetNewID)
+insert into SERNUMRULE (类型, 格式) values ('流程0-11', 'JY{日期}-'), ('流程0-12', 'YJJS{日期}-')
+GO
 
 -- == end workflow ==
 
