@@ -2255,7 +2255,7 @@ namespace CalroTra
         {
             string pguid = F("pguid");
             //状态更新已接收和已拒绝
-            int saveToDB = SQLCommon.UpdateDataInfoS(new string[] { "状态" }, new string[] { "已移交" }, "AMS_DOCUMENT_WJ", "ID", new string[] { "pguid", "选中移交状态" }, new string[] { pguid, "receive" });
+            int saveToDB = SQLCommon.UpdateDataInfoS(new string[] { "状态" }, new string[] { "已移交" }, "AMS_DOCUMENT_WJ", "and", new string[] { "pguid", "选中移交状态" }, new string[] { pguid, "receive" });
             if (saveToDB > 0)
             {
                 //修改当前文件的接收人、接收时间、接收部门、接收人联系电话
