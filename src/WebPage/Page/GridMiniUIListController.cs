@@ -206,7 +206,6 @@ namespace WebPage.Page
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     Dictionary<string, object> item = new Dictionary<string, object>();
-                    item["default_xh"] = (pageindex - 1) * pagesize + i + 1;
                     foreach (KeyValuePair<string, string> pair in dictionary)
                     {
                         object value = dt.Columns.Contains(pair.Key) ? dt.Rows[i][pair.Key] : "";
@@ -229,6 +228,8 @@ namespace WebPage.Page
                         }
                         item[pair.Value] = value;
                     }
+                    // 序号
+                    item["default_xh"] = (pageindex - 1) * pagesize + i + 1;
                     json.Append(i > 0 ? "," : "").Append(JsonSerializer.Serialize(item, JsonOptions));
                 }
             }
