@@ -1199,7 +1199,7 @@ namespace CalroTra
                 var str3 = str0.Substring(6);
 
                 var strPath = DBUtility.GetSetting.DiskRoot + @"\扫描文件\" + dalx + "\\" + str1 + "\\" + str2 + "\\" + str3 + strXX;
-                DirectoryInfo folder = new DirectoryInfo(strPath);
+                DirectoryInfo folder = new DirectoryInfo(DBUtility.GetSetting.ReplacePath(strPath));
                 FileInfo[] files = folder.GetFiles();
                 return files.Length;
             }
@@ -1559,7 +1559,7 @@ namespace CalroTra
                 }
                 if (yjdbh.Trim() != "")
                 {
-                    return "文件编号【" + wjbh + "】在移交单【" + wjState + "】中，不允许删除！";
+                    return "文件编号【" + wjbh + "】在移交单【" + yjdbh + "】中，不允许删除！";
                 }
                 if (wjState != "待提交" && wjState != "")
                 {
@@ -1644,7 +1644,7 @@ namespace CalroTra
 
                 //存储目录
                 var strPath = DBUtility.GetSetting.DiskRoot + @"\扫描文件\" + dalx + "\\" + str1 + "\\" + str2 + "\\" + str3 + strXX;
-                return strPath;
+                return DBUtility.GetSetting.ReplacePath(strPath);
             }
             catch
             {
@@ -1670,7 +1670,7 @@ namespace CalroTra
 
             try
             {
-                string delSql = "delete from AMS_Document_WJ where ID in('" + idsStr + "')";
+                string delSql = sql.Replace("select *", "delete");
                 int re = SQLCommon.ExecuteSQL(delSql);
 
                 if (re > 0)
@@ -2995,7 +2995,7 @@ namespace CalroTra
                     {
                         string wjguid = dr["guid"].ToString();
 
-                        string wjsql = "update AMS_Document_WJ set 移交单编号 = null,移交时间=null,移交人=null,状态=null,添加类型=null where guid = '" + SqlValue(wjguid) + "'";
+                        string wjsql = "update AMS_Document_WJ set 移交单编号 = null,移交时间=null,移交人=null,状态='待提交',添加类型=null where guid = '" + SqlValue(wjguid) + "'";
                         int wjRemove = SQLCommon.ExecuteSQL(wjsql);
                     }
                 }
@@ -3056,7 +3056,7 @@ namespace CalroTra
         protected long countYJDNumber(string XMguid, string yjdbh)
         {
             string where = " where XMguid='" + SqlValue(XMguid) + "' and 移交单编号='" + SqlValue(yjdbh) + "'";
-            string ajUpdataSql = "update AMS_Document_YJ set 文件数=(select COUNT(*) from AMS_Document_WJ " + where + " and ISNULL(ajguid,'')!=''),案卷数=(select COUNT(*) from AMS_Document_AJ " + where + ") " + where;
+            string ajUpdataSql = "update AMS_Document_YJ set 文件数=(select COUNT(*) from AMS_Document_WJ " + where + " and ISNULL(ajguid,'')=''),案卷数=(select COUNT(*) from AMS_Document_AJ " + where + ") " + where;
 
             long ajFleSum = SQLCommon.ExecuteSQL(ajUpdataSql);
             return ajFleSum;
