@@ -60,5 +60,22 @@ GO
 
 -- == Person (issue 7) ==
 
+-- Excel import template 文书档案归档移交: 名称 are AMS_DOCUMENT_WJ columns; sheetName/bigTitle describe the sheet, not columns
+insert into NSWIZGBYJFL (说明) values ('文书档案归档移交')
+GO
+insert into ExcelModel_ML (ExcelModel_ID, 名称, 长度, 说明, 类型, 必填, sernum) select ID, 'sheetName', 0, '文书档案归档移交', 'txt', '否', 0 from NSWIZGBYJFL where 说明='文书档案归档移交'
+ union all select ID, 'bigTitle', 0, '文书档案归档移交目录', 'txt', '否', 0 from NSWIZGBYJFL where 说明='文书档案归档移交'
+ union all select ID, '文件编号', 120, '文件编号', 'txt', '是', 1 from NSWIZGBYJFL where 说明='文书档案归档移交'
+ union all select ID, '文件名称', 200, '文件题名', 'txt', '是', 2 from NSWIZGBYJFL where 说明='文书档案归档移交'
+ union all select ID, '责任者', 100, '责任者', 'txt', '否', 3 from NSWIZGBYJFL where 说明='文书档案归档移交'
+ union all select ID, '形成日期', 90, '形成日期：yyyy-MM-dd', 'date', '否', 4 from NSWIZGBYJFL where 说明='文书档案归档移交'
+ union all select ID, '密级', 60, '密级：非密/内部/秘密/机密', 'txt', '是', 5 from NSWIZGBYJFL where 说明='文书档案归档移交'
+ union all select ID, '保管期限', 60, '保管期限', 'txt', '否', 6 from NSWIZGBYJFL where 说明='文书档案归档移交'
+ union all select ID, '页数', 50, '页数', 'int', '否', 7 from NSWIZGBYJFL where 说明='文书档案归档移交'
+ union all select ID, '只有电子文件', 60, '只有电子文件：是/否', 'txt', '否', 8 from NSWIZGBYJFL where 说明='文书档案归档移交'
+ union all select ID, '原件借阅状态', 60, '由只有电子文件得出', 'txt', '否', 9 from NSWIZGBYJFL where 说明='文书档案归档移交'
+ union all select ID, '备注', 150, '备注', 'txt', '否', 10 from NSWIZGBYJFL where 说明='文书档案归档移交'
+GO
+
 -- == end Person ==
 

@@ -164,7 +164,7 @@ namespace CalroTra
         {
             if (SQL.GetSQLtype() == SQLType.SqlServer)
             {
-                return "NVL(" + field + ",' ')!=' '";
+                return "ISNULL(" + field + ",'')!=''";
             }
             if (SQL.GetSQLtype() == SQLType.Oracle)
             {
@@ -256,7 +256,7 @@ namespace CalroTra
                 return msg(false, "数据有误,请刷新后重试!");
 
             }
-            return DelWJ(idStr, sds);
+            return DelWJ(string.Join("','", sds.Tables[0].Rows.Cast<DataRow>().Select(r => r["ID"])), sds);
         }
         /// <summary>
         /// 删除文件
@@ -375,7 +375,7 @@ namespace CalroTra
                 string bh2 = str.Substring(3, 3);
                 string bh3 = str.Substring(6);
                 string filePath = DBUtility.GetSetting.DiskRoot + @"\扫描文件\" + dalx + @"\" + bh1 + @"\" + bh2 + @"\" + bh3 + wjbhStr;
-                return filePath;
+                return GetSetting.ReplacePath(filePath);
             }
             catch
             {
@@ -1338,7 +1338,7 @@ namespace CalroTra
             if (req.ContainsKey("nd")) param.Add("年度", req["nd"]);
             if (req.ContainsKey("gdr")) param.Add("归档人", req["gdr"]);
             if (req.ContainsKey("tm")) param.Add("条码", req["tm"]);
-            if(req.ContainsKey("ajh")) param.Add("案卷号", req["yajh"]);
+            if(req.ContainsKey("yajh")) param.Add("案卷号", req["yajh"]);
             if (req.ContainsKey("bz")) param.Add("备注", req["bz"]);
             if(req.ContainsKey("xmh")) param.Add("项目号", req["xmh"]);
             if (req.ContainsKey("xmmc")) param.Add("项目名称", req["xmmc"]);

@@ -65,7 +65,7 @@ namespace PelroDex.ProjClass
 
             if (ret < 1)
             {
-                msg = "增加失败";
+                msg = "修改失败";
                 return false;
             }
             msg = "OK";
