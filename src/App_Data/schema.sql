@@ -73,6 +73,22 @@ GO
 
 -- == configuration (issue 3) ==
 
+-- query designer: a list page names its configuration with ?guid=; 字段 is "列名:宽度,…" in display order
+create table SYS_QUERYDESIGN (ID int identity(1,1) primary key, guid nvarchar(50), 名称 nvarchar(200), 表名 nvarchar(200), 主键 nvarchar(50), 字段 nvarchar(max), 默认排序 nvarchar(200), 条件 nvarchar(max))
+GO
+-- grid columns per 二级部门代码 / 登录名 / 表名 ('' = default for all), alias 别名 → column 列名
+create table AMS_BMCOL (ID int identity(1,1) primary key, 二级部门代码 nvarchar(50) default '', 登录名 nvarchar(200) default '', 表名 nvarchar(200), 列名 nvarchar(200), 别名 nvarchar(200), 宽度 int default 100, 对齐 nvarchar(20) default 'left', 排序号 int, 可排序 int default 1, 可查询 int default 1)
+-- recycle bin: deleted rows are kept in *_Del (a trigger stands alone in its batch)
+GO
+create trigger TR_XM_Del on AMS_Document_XM after delete as insert into AMS_Document_XM_Del select * from deleted
+GO
+create trigger TR_AJ_Del on AMS_Document_AJ after delete as insert into AMS_Document_AJ_Del select * from deleted
+GO
+create trigger TR_WJ_Del on AMS_Document_WJ after delete as insert into AMS_Document_WJ_Del select * from deleted
+GO
+create trigger TR_YJ_Del on AMS_Document_YJ after delete as insert into AMS_Document_YJ_Del select * from deleted
+GO
+
 -- == end configuration ==
 
 

@@ -77,7 +77,7 @@ namespace CalroTra
             string notword = "ID,id,guid,xmguid,ajguid,创建时间,归档时间";
             List<string> wordlist = null;
             string msg;
-            if (!bm.GetBM(um.二级部门代码, um.UserName, table, out dbm, out search, out sort, out mlsort, out msg))
+            if (!bm.GetBM(um.二级部门代码, um.UserName, table, out dbm, out mlsort, out sort, out search, out msg))
             {
                 return this.msg(false, msg);
             }

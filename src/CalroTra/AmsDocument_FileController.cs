@@ -2013,7 +2013,7 @@ namespace CalroTra
             }
             else if (type == "prowj")
             {
-                sqlWhere += " and xmguid = '" + SqlEscape(xmguid) + "' and ajguid is null";
+                sqlWhere += " and xmguid = '" + SqlEscape(xmguid) + "' and isnull(ajguid,'')=''";
                 if (wjguid != "")
                     sqlwhere = splistSqlWhere + " and 备注 like '%" + SqlEscape(wjguid) + "%'";
             }
@@ -2105,7 +2105,7 @@ namespace CalroTra
             {
                 if (xmguid != "")
                     sqlwhere += " and xmguid = '" + SqlEscape(xmguid) + "'";
-                sqlwhere += " and ajguid is null";
+                sqlwhere += " and isnull(ajguid,'')=''";
             }
             else if (type == "ajwj")
             {
@@ -2130,7 +2130,7 @@ namespace CalroTra
                 sqlwhere += " and xmguid = '" + SqlEscape(xmguid) + "'";
                 if (yjdbh != "")
                     sqlwhere += " and 移交单编号 = '" + SqlEscape(yjdbh) + "'";
-                sqlwhere += " and ajguid is null";
+                sqlwhere += " and isnull(ajguid,'')=''";
             }
             ds = DBUtility.SQLCommon.GetPageData(table, idname, orderby, "*", pagesize, pageindex, sqlwhere, out result, splist.ToArray());
             if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)

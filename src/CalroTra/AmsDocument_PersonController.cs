@@ -1810,7 +1810,7 @@ namespace CalroTra
             string where3 = $" where 创建人='{um.UserName}'";
 
             //定义 ExtJS 流程按钮默认查询条件（定义 1 到 n 个查询条件）
-            string defaultwhere = Q("defaultwhere");
+            string defaultwhere = F("defaultwhere");
             string[] splitdefaultwhere = defaultwhere.Split('&');
             if (splitdefaultwhere.Length > 1)
             {

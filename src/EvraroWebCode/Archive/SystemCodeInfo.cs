@@ -52,9 +52,13 @@ namespace EvraroWebCode.Archive
             }
         }
 
+        /// <summary>
+        /// 查询设计器的配置，没有此 guid 时返回 null
+        /// </summary>
         public static App_Code.WorkFlowQuery getWorkFlowQuery(string guid)
         {
-            throw new NotImplementedException();
+            App_Code.WorkFlowQuery query = new App_Code.WorkFlowQuery(guid);
+            return query.TableName == null ? null : query;
         }
     }
 
