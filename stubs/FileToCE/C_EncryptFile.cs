@@ -1,6 +1,7 @@
-using System;
+using System.IO;
 
 // Stand-in for FileToCE, an outside file-encryption component that cannot be had here.
+// 此处不加解密：读出明文文件，并说明文件未加密（下载代码接受此情形）
 namespace FileToCE
 {
     public class C_EncryptFile
@@ -11,7 +12,8 @@ namespace FileToCE
 
         public byte[] DecyptoFileToByte(string path, ref string error)
         {
-            throw new NotImplementedException();
+            error = "文件未加密";
+            return File.ReadAllBytes(path);
         }
     }
 }
