@@ -342,7 +342,7 @@ namespace CalroTra
                 string wjid = dr["ID"].ToString();
                 string state = dr["状态"].ToString();
                 string yjdbh = dr["移交单编号"].ToString();
-                string rootpath = GetPdfFileSavePath("ERJIWJ", wjbh, wjid);
+                string rootpath = DBUtility.GetSetting.ReplacePath(GetPdfFileSavePath("ERJIWJ", wjbh, wjid));
                 DataSet childds = GetFiles(rootpath, wjbh, wjid);
                 if (childds != null && childds.Tables[0].Rows.Count > 0)
                 {
@@ -1040,7 +1040,7 @@ namespace CalroTra
                 if (dics.ContainsKey("nd")) tempDics.Add("年度", dics["nd"]);
                 if (dics.ContainsKey("gdr")) tempDics.Add("归档人", dics["gdr"]);
                 if (dics.ContainsKey("tm")) tempDics.Add("条码", dics["tm"]);
-                if (dics.ContainsKey("ajh")) tempDics.Add("案卷号", dics["yajh"]);
+                if (dics.ContainsKey("yajh")) tempDics.Add("案卷号", dics["yajh"]);
                 if (dics.ContainsKey("bz")) tempDics.Add("备注", dics["bz"]);
 
                 tempDics.Add("二级部门名称", drPro["二级部门名称"].ToString());
@@ -1309,7 +1309,7 @@ namespace CalroTra
                     return msg(false, "错误的参数");
                 }
                 string sql = "select * from AMS_Document_WJ where guid='" + SqlEscape(guid) + "'";
-                DataSet ds = DBUtility.SQLCommon.DataSetSQL(sql);
+                ds = DBUtility.SQLCommon.DataSetSQL(sql);
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
                     return msg(false, "错误的数据");
@@ -1841,7 +1841,7 @@ namespace CalroTra
         protected long countYJDNumber(string XMguid, string yjdbh)
         {
             string tempWhere = " where XMguid='" + SqlEscape(XMguid) + "' and 移交单编号='" + SqlEscape(yjdbh) + "'";
-            string sqlcyj = "update AMS_Document_YJ set 文件数=(select COUNT(*) from AMS_Document_WJ " + tempWhere + " and ajguid is null)," +
+            string sqlcyj = "update AMS_Document_YJ set 文件数=(select COUNT(*) from AMS_Document_WJ " + tempWhere + " and ISNULL(ajguid,'')='')," +
                 "案卷数=(select COUNT(*) from AMS_Document_AJ " + tempWhere + ") " + tempWhere;
             long count = DBUtility.SQLCommon.ExecuteSQL(sqlcyj);
             return count;
@@ -1881,7 +1881,7 @@ namespace CalroTra
         {
             updateAJCounts(XMguid, yjdbh);//统计案卷中的文件数量
             string tempWhere = " where XMguid='" + SqlEscape(XMguid) + "' and 移交单编号='" + SqlEscape(yjdbh) + "'";
-            string sqlcyj = "update AMS_Document_YJ set 文件数=(select COUNT(*) from AMS_Document_WJ " + tempWhere + " and ajguid is null)," +
+            string sqlcyj = "update AMS_Document_YJ set 文件数=(select COUNT(*) from AMS_Document_WJ " + tempWhere + " and ISNULL(ajguid,'')='')," +
                 "案卷数=(select COUNT(*) from AMS_Document_AJ " + tempWhere + ") " + tempWhere;
             long count = DBUtility.SQLCommon.ExecuteSQL(sqlcyj);
             return count;
