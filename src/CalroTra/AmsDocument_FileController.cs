@@ -431,7 +431,7 @@ namespace CalroTra
             {
                 return msg(false, "数据有误,请刷新后重试!");
             }
-            string tempSql = "delete from AMS_Document_WJ where ID in('" + tempid + "')";
+            string tempSql = tempsql.Replace("select *", "delete");
             int count = DBUtility.SQLCommon.ExecuteSQL(tempSql);
             if (count > 0)
             {
