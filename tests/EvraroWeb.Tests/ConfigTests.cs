@@ -103,7 +103,7 @@ namespace EvraroWeb.Tests
         [Fact]
         public void SearchFindsArchivedFilesWithinDepartmentAndClearance()
         {
-            SQLCommon.ExecuteSQL("insert into USERMNG (登录名, 姓名, 单位代码, 二级部门代码, 二级部门名称, 角色, 涉密级别, 禁止) values ('wangwu', '王五', 'SCB', 'SCB', '生产部', '普通用户', '一般', 0)");
+            SQLCommon.ExecuteSQL("insert into USERMNG (登录名, 姓名, 单位代码, 二级部门代码, 二级部门名称, 角色, 涉密级别, 禁止) values ('wangwu', '王五', 'SCB', 'SCB', '生产部', '生产部档案员', '一般', 0)");
             SQLCommon.ExecuteSQL("insert into AMS_Document_WJ (guid, 文件编号, 文件名称, 密级, 状态, 二级部门代码) values ('g1', 'M-1', '密级清单', '非密', '已归档', 'SCB'), ('g2', 'M-2', '密级清单', '内部', '已移交', 'SCB'), ('g3', 'M-3', '密级清单', '秘密', '已归档', 'SCB'), ('g4', 'M-4', '密级清单', '机密', '已归档', 'SCB'), ('g5', 'M-5', '密级清单', null, '已归档', 'SCB'), ('g6', 'M-6', '密级清单', '非密', '已归档', 'BGS'), ('g7', 'M-7', '密级清单', '非密', null, 'SCB')");
             Dictionary<string, string> seen = new Dictionary<string, string>
             {
@@ -186,6 +186,9 @@ namespace EvraroWeb.Tests
             string list = Post("lisi", "/AmsDocument_Person/getml_XM?guid=3de04054-254e-454d-90cc-b917d73638eb");
             Assert.Contains("\"guid\":\"" + xg + "\",\"项目号\":\"X-1\"", list);
             Assert.Contains("href=javascript:check()>选择</a>", list);
+            // 只列出本二级部门的项目
+            AddProject("zhangsan", "X-2");
+            Assert.Equal(1, Json(Post("lisi", "/AmsDocument_Person/getml_XM?guid=3de04054-254e-454d-90cc-b917d73638eb")).GetProperty("total").GetInt32());
         }
 
         [Fact]

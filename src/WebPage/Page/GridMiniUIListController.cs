@@ -107,6 +107,8 @@ namespace WebPage.Page
             {
                 table = wq.TableName;
                 idname = wq.IdName;
+                // 配置的条件以 @当前二级部门代码 指当前用户的二级部门
+                splist.Add(new SqlParameter("@当前二级部门代码", um.二级部门代码));
                 foreach (App_Code.WorkFlowQueryField field in wq.DisPlayField ?? new App_Code.WorkFlowQueryField[0])
                 {
                     DictionaryAdd(field.FieldName);
