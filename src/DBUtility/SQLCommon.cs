@@ -172,50 +172,9 @@ namespace DBUtility
             return AddDataBaseInfo(tableName, rows.Tables[0], "", "");
         }
 
-        /// <summary>
-        /// 把每一行 (已删除的除外) 插入 tableName：取目标表中存在的列，去掉目标表的标识列
-        /// </summary>
         public static int AddDataBaseInfo(string tableName, DataTable rows, string arg3, string arg4)
         {
-            string sql = "";
-            try
-            {
-                using (DbConnection conn = Open(SQL.strConn))
-                {
-                    List<DataColumn> cols = TargetColumns(conn, tableName, rows, null);
-                    List<string> names = new List<string>();
-                    List<string> marks = new List<string>();
-                    for (int i = 0; i < cols.Count; i++)
-                    {
-                        names.Add(cols[i].ColumnName);
-                        marks.Add(Prefix + i);
-                    }
-                    sql = "insert into " + tableName + " (" + string.Join(",", names) + ") values (" + string.Join(",", marks) + ")";
-                    int count = 0;
-                    foreach (DataRow row in rows.Rows)
-                    {
-                        if (row.RowState == DataRowState.Deleted || row.RowState == DataRowState.Detached)
-                        {
-                            continue;
-                        }
-                        List<SqlParameter> ps = new List<SqlParameter>();
-                        foreach (DataColumn c in cols)
-                        {
-                            Param(ps, row[c]);
-                        }
-                        using (DbCommand cmd = Command(conn, CommandType.Text, sql, ps.ToArray()))
-                        {
-                            count += cmd.ExecuteNonQuery();
-                        }
-                    }
-                    return count;
-                }
-            }
-            catch (Exception ex)
-            {
-                Log(sql, ex);
-                return -1;
-            }
+            return WriteRows(tableName, rows, null);
         }
 
         public static int UpdateDataInfo(string[] fieldNames, string[] values, string tableName, string keyField, string keyValue)
@@ -233,28 +192,40 @@ namespace DBUtility
             return UpdateDataInfo(new List<string>(fieldValues.Keys).ToArray(), new List<string>(fieldValues.Values).ToArray(), tableName, keyField, keyValue);
         }
 
-        /// <summary>
-        /// 把 rows.Tables[0] 中修改过的行按 keyField 写回 tableName
-        /// </summary>
         public static int UpdateDataInfo(DataSet rows, string tableName, string keyField)
+        {
+            return WriteRows(tableName, rows.Tables[0], keyField);
+        }
+
+        /// <summary>
+        /// keyField 为 null 时把每一行 (已删除的除外) 插入 tableName，否则把修改过或新增的行按 keyField 写回；
+        /// 列取目标表中存在的列，去掉目标表的标识列
+        /// </summary>
+        private static int WriteRows(string tableName, DataTable dt, string keyField)
         {
             string sql = "";
             try
             {
                 using (DbConnection conn = Open(SQL.strConn))
                 {
-                    DataTable dt = rows.Tables[0];
                     List<DataColumn> cols = TargetColumns(conn, tableName, dt, keyField);
-                    List<string> sets = new List<string>();
+                    List<string> names = new List<string>();
+                    List<string> marks = new List<string>();
                     for (int i = 0; i < cols.Count; i++)
                     {
-                        sets.Add(cols[i].ColumnName + "=" + Prefix + i);
+                        names.Add(cols[i].ColumnName + (keyField == null ? "" : "=" + Prefix + i));
+                        marks.Add(Prefix + i);
                     }
-                    sql = "update " + tableName + " set " + string.Join(",", sets) + " where " + keyField + "=" + Prefix + cols.Count;
+                    sql = keyField == null
+                        ? "insert into " + tableName + " (" + string.Join(",", names) + ") values (" + string.Join(",", marks) + ")"
+                        : "update " + tableName + " set " + string.Join(",", names) + " where " + keyField + "=" + Prefix + cols.Count;
                     int count = 0;
                     foreach (DataRow row in dt.Rows)
                     {
-                        if (row.RowState != DataRowState.Modified && row.RowState != DataRowState.Added)
+                        bool skip = keyField == null
+                            ? row.RowState == DataRowState.Deleted || row.RowState == DataRowState.Detached
+                            : row.RowState != DataRowState.Modified && row.RowState != DataRowState.Added;
+                        if (skip)
                         {
                             continue;
                         }
@@ -263,7 +234,10 @@ namespace DBUtility
                         {
                             Param(ps, row[c]);
                         }
-                        Param(ps, row[keyField]);
+                        if (keyField != null)
+                        {
+                            Param(ps, row[keyField]);
+                        }
                         using (DbCommand cmd = Command(conn, CommandType.Text, sql, ps.ToArray()))
                         {
                             count += cmd.ExecuteNonQuery();
