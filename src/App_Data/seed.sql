@@ -123,6 +123,13 @@ insert into ExcelModel_ML (ExcelModel_ID, 名称, 长度, 说明, 类型, 必填
  union all select ID, '原件借阅状态', 60, '由只有电子文件得出', 'txt', '否', 9 from NSWIZGBYJFL where 说明='文书档案归档移交'
  union all select ID, '备注', 150, '备注', 'txt', '否', 10 from NSWIZGBYJFL where 说明='文书档案归档移交'
 GO
+-- query designer: my files and my transfer orders (loadWJList, loadYJDList write every column of 表名 themselves,
+-- so 字段 names only the row number), files of a project (getProjectFiles_Ml)
+insert into SYS_QUERYDESIGN (guid, 名称, 表名, 主键, 字段, 默认排序, 条件) values
+('c0000000-0000-0000-0000-000000000011', '我的文件', 'AMS_Document_WJ', 'ID', 'default_xh:40', '创建时间 desc', ''),
+('c0000000-0000-0000-0000-000000000012', '我的移交单', 'AMS_Document_YJ', 'ID', 'default_xh:40', '创建时间 desc', ''),
+('c0000000-0000-0000-0000-000000000013', '项目下的文件', 'AMS_Document_WJ', 'ID', '文件编号:120,文件名称:220,责任者:80,项目名称:160,状态:60,创建时间:140', 'ID desc', '')
+GO
 
 -- == end Person ==
 

@@ -5,11 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
-using CalroTra;
 using DBUtility;
-using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.Mvc;
-using Microsoft.Extensions.Primitives;
 using PelroDex.Base;
 using PelroDex.ProjClass;
 using QuaneMex.ProjClass;
@@ -20,6 +16,10 @@ namespace EvraroWeb.Tests
     public class PersonTests : WebTest
     {
         private const string P = "/AmsDocument_Person/";
+        // 查询配置 (seed.sql)：我的文件、我的移交单、项目下的文件
+        private const string MyFiles = "?guid=c0000000-0000-0000-0000-000000000011";
+        private const string MyOrders = "?guid=c0000000-0000-0000-0000-000000000012";
+        private const string ProjectFiles = "?guid=c0000000-0000-0000-0000-000000000013";
 
         public PersonTests(AppFactory factory) : base(factory)
         {
@@ -78,32 +78,6 @@ namespace EvraroWeb.Tests
             return Val("select max(ID) from AMS_Document_YJ where 创建人='" + user + "'");
         }
 
-        /// <summary>
-        /// 列表的表名本由 ?guid= 的查询配置给出 (配置属另一议题)，这里直接交给控制器
-        /// </summary>
-        private AmsDocument_PersonController Page(string user, string table, string query, params string[] form)
-        {
-            Factory.CreateClient();
-            Dictionary<string, StringValues> fields = new Dictionary<string, StringValues>();
-            for (int i = 0; i + 1 < form.Length; i += 2)
-            {
-                fields[form[i]] = form[i + 1];
-            }
-            DefaultHttpContext http = new DefaultHttpContext();
-            http.Request.ContentType = "application/x-www-form-urlencoded";
-            http.Request.Form = new FormCollection(fields);
-            http.Request.QueryString = new QueryString(query);
-            DataRow u = Rows("select * from USERMNG where 登录名='" + user + "'").Rows[0];
-            AmsDocument_PersonController c = new AmsDocument_PersonController();
-            c.ControllerContext = new ControllerContext { HttpContext = http };
-            c.um = new UserMngInfo.UserMng { UserName = user, Name = u["姓名"].ToString(), 二级部门代码 = u["二级部门代码"].ToString(), 二级部门名称 = u["二级部门名称"].ToString(), UserSMJB = u["涉密级别"].ToString(), FunctionCode = u["功能代码"].ToString() };
-            c.table = table;
-            c.idname = "ID";
-            c.l = c.pagesize = 20;
-            c.s = c.pageindex = 1;
-            return c;
-        }
-
         [Fact]
         public void Me_ShowsAndChangesPhone()
         {
@@ -146,9 +120,9 @@ namespace EvraroWeb.Tests
             Assert.Equal("非密,内部,秘密,机密", MjList("dagly"));
             Assert.Equal("非密,内部,秘密", MjList("zhangsan"));
             Assert.Equal("非密", MjList("lisi"));
-            AmsDocument_PersonController c = Page("lisi", "", "");
-            c.um.UserSMJB = "重要";
-            Assert.Equal(4, c.GetMjListWithUserSMDJTemp().Count);
+            SQLCommon.ExecuteSQL("update USERMNG set 涉密级别='重要' where 登录名='lisi'");
+            Assert.Equal("非密,内部,秘密,机密", MjList("lisi"));
+            SQLCommon.ExecuteSQL("update USERMNG set 涉密级别='非密' where 登录名='lisi'");
         }
 
         private string MjList(string user)
@@ -173,14 +147,12 @@ namespace EvraroWeb.Tests
             foreach (string e in expect)
             {
                 string isYj = e.Split(':')[0];
-                Assert.Equal(e, isYj + ":" + Codes(Page("dagly", "AMS_Document_WJ", "", "defaultwhere", "&isYj=" + isYj + "&searchwhere=MF-").loadWJList()));
+                Assert.Equal(e, isYj + ":" + Codes(Post("dagly", P + "loadWJList" + MyFiles, "defaultwhere", "&isYj=" + isYj + "&searchwhere=MF-")));
             }
-            Assert.Equal("没有记录!", Text(Page("dagly", "AMS_Document_WJ", "", "defaultwhere", "&searchwhere=NO-SUCH").loadWJList()));
-            Assert.Equal("MF-1", Codes(Page("dagly", "AMS_Document_WJ", "", "defaultwhere", "&文件编号=MF-1").loadWJList()));
-            AmsDocument_PersonController c = Page("dagly", "AMS_Document_WJ", "", "defaultwhere", "searchword=MF-&searchfield=文件编号&xmstate=移交中,已移交");
-            c.sortField = "m_文件编号";
-            c.sortOrder = "desc";
-            Assert.Equal("<span style='color:red;'>MF-</span>4,<span style='color:red;'>MF-</span>3", string.Join(",", Json(c.getProjectFiles_Ml()).GetProperty("data").EnumerateArray().Select(r => r.GetProperty("文件编号").GetString())));
+            Assert.Equal("没有记录!", Text(Post("dagly", P + "loadWJList" + MyFiles, "defaultwhere", "&searchwhere=NO-SUCH")));
+            Assert.Equal("MF-1", Codes(Post("dagly", P + "loadWJList" + MyFiles, "defaultwhere", "&文件编号=MF-1")));
+            string files = Post("dagly", P + "getProjectFiles_Ml" + ProjectFiles, "defaultwhere", "searchword=MF-&searchfield=文件编号&xmstate=移交中,已移交", "sortField", "m_文件编号", "sortOrder", "desc");
+            Assert.Equal("<span style='color:red;'>MF-</span>4,<span style='color:red;'>MF-</span>3", string.Join(",", Json(files).GetProperty("data").EnumerateArray().Select(r => r.GetProperty("文件编号").GetString())));
         }
 
         [Fact]
@@ -216,9 +188,9 @@ namespace EvraroWeb.Tests
             string bh = o["移交单编号"].ToString();
             Assert.StartsWith("YJD-zhangsan-", bh);
             Assert.Equal("YJD" + yjd + "|待提交|0", o["条码"] + "|" + o["状态"] + "|" + o["文件数"]);
-            Assert.Contains(bh, Page("zhangsan", "AMS_Document_YJ", "?dtj=true").loadYJDList());
-            Assert.Equal("没有记录!", Text(Page("zhangsan", "AMS_Document_YJ", "?jjz=true&yjdbh=" + bh).loadYJDList()));
-            Assert.Equal("无访问权限", Text(Post("lisi", P + "loadYJDList")));
+            Assert.Contains(bh, Post("zhangsan", P + "loadYJDList" + MyOrders + "&dtj=true"));
+            Assert.Equal("没有记录!", Text(Post("zhangsan", P + "loadYJDList" + MyOrders + "&jjz=true&yjdbh=" + bh)));
+            Assert.Equal("无访问权限", Text(Post("lisi", P + "loadYJDList" + MyOrders)));
             string f1 = AddWJ("zhangsan", "OR-1");
             AddWJ("zhangsan", "OR-2");
             Assert.Equal("OR-1,OR-2", Codes(Post("zhangsan", P + "loadAddWJToYJDWJ?yjdbh=" + bh, "defaultwhere", "&文件编号=OR-")));
@@ -299,7 +271,7 @@ namespace EvraroWeb.Tests
             Assert.Contains("{'文件名称':{'说明':'文件题名','类型':'txt','必填':'是'}}", cols);
             Assert.DoesNotContain("sheetName", cols);
             Assert.DoesNotContain("dataIndex", Post("zhangsan", P + "getInportExcel", "lcflmc", "无此模板"));
-            Assert.Equal("OK", Text(Post("zhangsan", P + "saveExcelTaskData", "pguid", "IMP-P", "lcflmc", "文书档案归档移交", "lcbh", "LC-1", "data", "_id=1&文件编号=IM-1&文件名称=导入一&页数=2^_id=2&文件编号=IM-2&文件名称=导入二")));
+            Assert.Equal("OK", Text(Post("zhangsan", P + "saveExcelTaskData", "sguid", "3de04054-254e-454d-90cc-b917d73638eb", "pguid", "IMP-P", "lcflmc", "文书档案归档移交", "lcbh", "LC-1", "data", "_id=1&文件编号=IM-1&文件名称=导入一&页数=2^_id=2&文件编号=IM-2&文件名称=导入二")));
             Assert.Equal("IM-1|导入一|LC-1|zhangsan|[zhangsan]张三,IM-2|导入二|LC-1|zhangsan|[zhangsan]张三", Val("select 文件编号, 文件名称, 移交单编号, 创建人, 移交人信息 from AMS_Document_WJ where pguid='IMP-P' order by 文件编号"));
             Assert.Equal("2", Val("select 页数 from AMS_Document_WJ where 文件编号='IM-1'"));
         }
