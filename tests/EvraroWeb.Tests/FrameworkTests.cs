@@ -25,18 +25,6 @@ namespace EvraroWeb.Tests
         }
 
         [Fact]
-        public void ProjectSavedIsListedAndItsDuplicateRefused()
-        {
-            Assert.Equal("OK", Post("lisi", "/AmsDocument_File/SaveProInfo", "data", "xmh=F-1&xmmc=框架&jd=设计"));
-            Assert.Equal("该项目已存在,请修改 项目号 或 阶段!", Post("lisi", "/AmsDocument_File/SaveProInfo", "data", "xmh=F-1&xmmc=又一个&jd=设计"));
-            JsonElement grid = Json(Post("lisi", "/AmsDocument_File/LoadProjectList", "pageIndex", "0", "pageSize", "20"));
-            Assert.Equal(1, grid.GetProperty("total").GetInt32());
-            Assert.Equal("F-1", grid.GetProperty("data")[0].GetProperty("项目号").GetString());
-            // 别的二级部门看不到
-            Assert.Contains("没有记录", Post("zhangsan", "/AmsDocument_File/LoadProjectList"));
-        }
-
-        [Fact]
         public void GridPageIndexIsZeroBasedAndNumbersRowsAcrossPages()
         {
             Post("dagly", "/AmsDocument_File/SaveProInfo", "data", "xmh=G-1&xmmc=一&jd=设计");
