@@ -18,16 +18,6 @@ namespace EvraroWeb.Tests
         {
         }
 
-        private static bool Ok(string reply)
-        {
-            return Json(reply).GetProperty("success").GetBoolean();
-        }
-
-        private static string Text(string reply)
-        {
-            return Json(reply).GetProperty("msg").GetProperty("text").GetString();
-        }
-
         private static DataRow Row(string sql)
         {
             return Rows(sql).Rows[0];

@@ -32,16 +32,6 @@ namespace EvraroWeb.Tests
             return client.GetStringAsync(path).Result;
         }
 
-        private static string Text(string reply)
-        {
-            return Json(reply).GetProperty("msg").GetProperty("text").GetString();
-        }
-
-        private static bool Ok(string reply)
-        {
-            return Json(reply).GetProperty("success").GetBoolean();
-        }
-
         /// <summary>
         /// 查询结果：列以 | 连接，行以 , 连接
         /// </summary>

@@ -76,6 +76,19 @@ namespace EvraroWeb.Tests
         }
 
         /// <summary>
+        /// msg(...) 回复的 success 和 text
+        /// </summary>
+        protected static bool Ok(string reply)
+        {
+            return Json(reply).GetProperty("success").GetBoolean();
+        }
+
+        protected static string Text(string reply)
+        {
+            return Json(reply).GetProperty("msg").GetProperty("text").GetString();
+        }
+
+        /// <summary>
         /// 直接查库，核对 action 改动的行
         /// </summary>
         protected static System.Data.DataTable Rows(string sql)

@@ -50,11 +50,6 @@ namespace EvraroWeb.Tests
             return new string[] { task, bh, One("select guid from AMS_Document_WJ_apply where 编号=@v", bh) };
         }
 
-        private static string Text(string reply)
-        {
-            return Json(reply).GetProperty("msg").GetProperty("text").GetString();
-        }
-
         [Fact]
         public void BorrowRequest()
         {
