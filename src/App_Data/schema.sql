@@ -33,7 +33,8 @@ create table AMS_Document_WJ_apply (ID int identity(1,1) primary key, guid nvarc
 GO
 create table AMS_Document_WJ_select (ID int identity(1,1) primary key, username nvarchar(200), 二级部门代码 nvarchar(50), 二级部门名称 nvarchar(200), selectID int)
 GO
-create table 借阅申请_借阅单目录信息 (id int identity(1,1) primary key, pguid nvarchar(50), wjguid nvarchar(50), 下载 int default 0, 浏览 int default 0, 原件 int default 0, 原件借阅 int default 0)
+-- request items: id is the AMS_Document_jieyue ID (written by sumbit and insertselect)
+create table 借阅申请_借阅单目录信息 (id int primary key, pguid nvarchar(50), wjguid nvarchar(50), 下载 int default 0, 浏览 int default 0, 原件 int default 0, 原件借阅 int default 0)
 GO
 -- users, departments, permissions, operation log
 create table USERMNG (USERMNG_ID int identity(1,1) primary key, GUID nvarchar(50), 登录名 nvarchar(200), 姓名 nvarchar(200), 单位名称 nvarchar(200), 单位代码 nvarchar(50), 联系电话 nvarchar(50), 二级部门代码 nvarchar(50), 二级部门名称 nvarchar(200), 角色 nvarchar(500), 涉密级别 nvarchar(50), 功能代码 nvarchar(max), 禁止 int default 0)

@@ -404,6 +404,7 @@ namespace CalroTra
                 pairs.Add("wjguid", row["guid"].ToString());
                 pairs.Add("taskid", taskid);
                 pairs.Add("密级", row["密级"].ToString());
+                pairs.Add("条码", row["条码"].ToString());
                 pairs.Add("借出人", um.Name);
                 pairs.Add("借出人username", um.UserName);
                 DateTime time = DateTime.Now;
@@ -427,6 +428,7 @@ namespace CalroTra
                 string[] keys = new List<string>(pairs.Keys).ToArray();
                 string[] values = new List<string>(pairs.Values).ToArray();
                 long count1 = DBUtility.SQLCommon.AddDataInfo(keys, values, "AMS_Document_jieyue", "ID", "");
+                DBUtility.SQLCommon.AddDataInfo(new string[] { "id", "pguid", "wjguid" }, new string[] { count1.ToString(), pguid, row["guid"].ToString() }, "借阅申请_借阅单目录信息", "", "");
                 count1 = DBUtility.SQLCommon.UpdateTableData("AMS_Document_WJ", new string[] { "状态" }, new string[] { "借阅审核中" }, " guid=@guid", new SqlParameter("@guid", row["guid"].ToString()));
                 if (count1 > 0)
                     sindex++;
@@ -460,7 +462,7 @@ namespace CalroTra
                     break;
                 //删除
                 case "delete":
-                    tag = DBUtility.SQLCommon.DeleteTableData("AMS_Document_WJ_select", "selectID=@selectID", new SqlParameter("@selectID", sid));
+                    tag = DBUtility.SQLCommon.DeleteTableData("AMS_Document_WJ_select", "selectID=@selectID and username=@username", new SqlParameter("@selectID", sid), new SqlParameter("@username", um.UserName));
                      break;
                 default:
                     return this.msg(false,"参数错误");
@@ -531,6 +533,7 @@ namespace CalroTra
                     pairs.Add("二级部门名称", um.二级部门名称);
                     pairs.Remove("密级");
                     long tag = DBUtility.SQLCommon.AddDataInfo(pairs.Keys.ToArray(), pairs.Values.ToArray(), "AMS_Document_jieyue", "ID", "");
+                    DBUtility.SQLCommon.AddDataInfo(new string[] { "id", "pguid", "wjguid" }, new string[] { tag.ToString(), pguid, row["guid"].ToString() }, "借阅申请_借阅单目录信息", "", "");
                     tag = DBUtility.SQLCommon.UpdateTableData("AMS_Document_WJ", new string[] { "状态" }, new string[] { "借阅审核中" }, " guid=@guid", new SqlParameter("@guid", row["guid"].ToString()));
                     if (tag > 0)
                         count++;

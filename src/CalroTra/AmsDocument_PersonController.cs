@@ -2375,6 +2375,8 @@ namespace CalroTra
             string pdf_lcguid = F("sguid");
             string parentguid = F("pguid");//项目guid
             string flfw = SqlText(F("lcflmc"));
+            if (flfw == "")//模版类型为空时则导入文件
+                flfw = "文书档案归档移交";
             string data = F("data");
             #region 获取流程相关常规数据
             string lcbh = F("lcbh");

@@ -111,7 +111,7 @@ namespace EvraroWeb.Tests
             string b = NewProject("P2-003");
             string bid = Row("AMS_Document_XM", "guid", b)["ID"].ToString();
             string ajA = NewVolume(a, "P2-A");
-            NewVolume(b, "P2-B");
+            string ajB = NewVolume(b, "P2-B");
             string edit = "guid=" + b + "&xmh=P2-001&xmmc=合并&xmfzr=王&jd=方案";
             Assert.Equal("Merge", Aj("saveproinfo", "xmid", bid, "data", edit));
             Assert.Equal("P2-003", Row("AMS_Document_XM", "guid", b)["项目号"]);
@@ -119,6 +119,8 @@ namespace EvraroWeb.Tests
             Assert.Equal(0, Find("AMS_Document_XM", "guid", a).Rows.Count);
             Assert.Equal("P2-001", Row("AMS_Document_XM", "guid", b)["项目号"]);
             Assert.Equal(b, Row("AMS_Document_AJ", "guid", ajA)["xmguid"]);
+            Assert.Equal("合并", Row("AMS_Document_AJ", "guid", ajA)["项目名称"]);
+            Assert.Equal("P2-001", Row("AMS_Document_AJ", "guid", ajB)["项目号"]);
 
             // 两边有相同案卷号：相同的不动，被并项目保留，本项目不改
             string c = NewProject("P2-004");
@@ -127,7 +129,7 @@ namespace EvraroWeb.Tests
             string same = NewVolume(c, "P2-S");
             string other = NewVolume(c, "P2-O");
             NewVolume(d, "P2-S");
-            Assert.Equal("两个项目下存在相同的 案卷号,相同的案卷暂未处理", Aj("saveproinfo", "xmid", did, "type", "merge", "data", "guid=" + d + "&xmh=P2-004&xmmc=x&jd=方案"));
+            Assert.Equal("两个项目下存在相同的 案卷号,相同的案卷暂未处理", Aj("saveproinfo", "xmid", did, "type", "merge", "data", "guid=" + d + "&xmh=P2-004&xmmc=x&xmfzr=王&jd=方案"));
             Assert.Equal(1, Find("AMS_Document_XM", "guid", c).Rows.Count);
             Assert.Equal("P2-005", Row("AMS_Document_XM", "guid", d)["项目号"]);
             Assert.Equal(c, Row("AMS_Document_AJ", "guid", same)["xmguid"]);

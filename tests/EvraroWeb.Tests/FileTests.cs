@@ -125,7 +125,7 @@ namespace EvraroWeb.Tests
             Assert.Equal("OK", Post("zhangsan", A + "SaveProInfo?xmid=" + keep["ID"], "data", form, "type", "merge"));
             Assert.Equal(0, Rows("select * from AMS_Document_XM where guid='" + og + "'").Rows.Count);
             Assert.Equal("MG-1", Row("select 项目号 from AMS_Document_XM where guid='" + kg + "'")[0]);
-            Assert.Equal(kg, Row("select xmguid from AMS_Document_WJ where 文件编号='MG-A'")[0]);
+            Assert.Equal(kg + "|合并", string.Join("|", Row("select xmguid, 项目名称 from AMS_Document_WJ where 文件编号='MG-A'").ItemArray));
             Assert.Equal(kg, Row("select xmguid from AMS_Document_YJ where 项目号='MG-1'")[0]);
             // 两边有相同文件编号：相同的不动，原项目保留，本项目不改
             DataRow other = Pro("zhangsan", "MG-3");

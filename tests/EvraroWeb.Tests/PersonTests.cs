@@ -271,7 +271,7 @@ namespace EvraroWeb.Tests
         {
             // 记录以 ^ 分隔、字段以 & 分隔；去掉 _ 开头 (除 _id)、空值、多个 = 与模板外的字段；只剩一个字段的记录不存
             string data = "_id=1&文件编号=IQ-1&只有电子文件=是&备注=&无此列=x^文件编号=IQ-2^_id=3&文件编号=IQ-3&只有电子文件=否&责任者=a=b^_uid=4&文件编号=IQ-4^_id=5&文件编号=IQ-5";
-            Assert.Equal("OK", Text(Post("zhangsan", P + "saveExcelTaskData", "pguid", "IMP-Q", "lcflmc", "文书档案归档移交", "data", data)));
+            Assert.Equal("OK", Text(Post("zhangsan", P + "saveExcelTaskData", "pguid", "IMP-Q", "lcflmc", "", "data", data)));
             Assert.Equal("IQ-1|是|借出||,IQ-3|否|在库||,IQ-5||||", Val("select 文件编号, 只有电子文件, 原件借阅状态, 责任者, 备注 from AMS_Document_WJ where pguid='IMP-Q' order by 文件编号"));
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using DBUtility;
 using Xunit;
@@ -56,7 +57,9 @@ namespace EvraroWeb.Tests
             string f1 = File("br1", "SCB", "机密"), f2 = File("br2", "SCB", "秘密");
             Assert.Equal("", Text(Post("zhangsan", W + "AmsDocumentSearch_SaveSelect", "sid", f1, "type", "add")));
             Post("zhangsan", W + "AmsDocumentSearch_SaveSelect", "sid", f2, "type", "add");
+            Post("lisi", W + "AmsDocumentSearch_SaveSelect", "sid", f2, "type", "add");
             Assert.Equal("", Text(Post("zhangsan", W + "AmsDocumentSearch_SaveSelect", "sid", f2, "type", "delete")));
+            Assert.Equal("1", One("select count(*) from AMS_Document_WJ_select where username=@v", "lisi"));
             Assert.Equal("参数错误", Text(Post("zhangsan", W + "AmsDocumentSearch_SaveSelect", "sid", f2, "type", "foo")));
             string reply = Post("zhangsan", W + "AmsDocumentSearch_sumbit");
             Assert.Contains("且导入1条数据", reply);
@@ -76,6 +79,7 @@ namespace EvraroWeb.Tests
             Assert.Equal("缺少参数", Text(Post("zhangsan", W + "AmsDocumentSearch_insertselect", "taskid", task, "djh", "", "pguid", apply["guid"].ToString())));
             Assert.Equal("", Text(Post("zhangsan", W + "AmsDocumentSearch_insertselect", "taskid", task, "djh", bh, "pguid", apply["guid"].ToString())));
             Assert.Equal(task, One("select taskid from AMS_Document_jieyue where wjguid=@v", "br2"));
+            Assert.Equal("TM-br2", One("select 条码 from AMS_Document_jieyue where wjguid=@v", "br2"));
             Assert.Equal("借阅审核中", One("select 状态 from AMS_Document_WJ where ID=@v", f2));
         }
 
@@ -87,11 +91,12 @@ namespace EvraroWeb.Tests
             Assert.Contains("wkguid:'" + r[1] + "',guid:'" + r[2] + "'", reply);
             Assert.Contains("savedis:false,savetxt:'保存',nextdis:false,nexttxt:'提交'", reply);
             Assert.Equal("错误的单据", Text(Post("zhangsan", W + "AmsDocumentWorkflow_getInfo?TaskID=999999")));
-            Assert.Equal(2, Json(Post("zhangsan", W + "AmsDocumentWorkflow_getml?pguid=" + r[2] + "&taskid=" + r[0])).GetProperty("total").GetInt32());
+            JsonElement ml = Json(Post("zhangsan", W + "AmsDocumentWorkflow_getml?pguid=" + r[2] + "&taskid=" + r[0]));
+            Assert.Equal(2, ml.GetProperty("total").GetInt32());
             Assert.Equal("OK", Text(Post("zhangsan", W + "AmsDocumentWorkflow_check?djh=" + r[1])));
 
             string jy1 = One("select ID from AMS_Document_jieyue where wjguid=@v", "rf1"), jy2 = One("select ID from AMS_Document_jieyue where wjguid=@v", "rf2");
-            string item = SQLCommon.AddDataInfo(new string[] { "pguid", "wjguid" }, new string[] { r[2], "rf1" }, "借阅申请_借阅单目录信息", "id", "").ToString();
+            string item = ml.GetProperty("data")[0].GetProperty("jyID").ToString();
             Assert.Equal("1", Text(Post("zhangsan", W + "AmsDocumentWorkflow_select?id=" + item + "&stype=2&tt=true")));
             Assert.Equal("1", One("select 浏览 from 借阅申请_借阅单目录信息 where id=@v", item));
             Assert.Equal("删除成功", Text(Post("zhangsan", W + "AmsDocumentWorkflow_del?taskid=" + r[0] + "&id=" + jy1)));
