@@ -654,10 +654,10 @@ namespace CalroTra
                     SQLCommon.UpdateDataInfo(map.Keys.ToArray(), map.Values.ToArray(), "AMS_Document_XM", "ID", xmid);
                 if (rep == EMPTY_PRO || rep > 0)
                 {
-                    modifyAllProInfo(proPara["guid"], proPara["xmh"], proPara["xmmc"], proPara["xmfzr"]);
                     InsertLog(um, IP, "档案二级-文件登记与移交-合并项目", "合并成功,项目号:[" + proPara["xmh"] + "],项目名称:[" + proPara["xmmc"] + "],阶段:[" + proPara["jd"] + "],二级部门代码:[" + um.二级部门代码 + "],二级部门名称:[" + um.二级部门名称 + "]", proPara["guid"]);
                     if (isRepeat == 0)
                     {
+                        modifyAllProInfo(proPara["guid"], proPara["xmh"], proPara["xmmc"], proPara["xmfzr"]);
                         return "OK";
                     }
                     else if (isRepeat == REPEAT_AJ)

@@ -892,10 +892,10 @@ namespace CalroTra
                     DBUtility.SQLCommon.UpdateDataInfo(tempDics.Keys.ToArray(), tempDics.Values.ToArray(), "AMS_Document_XM", "ID", id);
                 if (value == EMPTY_PRO || value > 0)
                 {
-                    modifyAllProInfo(dics["guid"], dics["xmh"], dics["xmmc"]);
                     base.InsertLog(um, IP, "档案二级-文件登记与移交-合并项目", "合并成功,项目号:[" + dics["xmh"] + "],项目名称:[" + dics["xmmc"] + "],阶段:[" + dics["jd"] + "],二级部门代码:[" + um.二级部门代码 + "],二级部门名称:[" + um.二级部门名称 + "]", dics["guid"]);
                     if (isRepeat == 0)
                     {
+                        modifyAllProInfo(dics["guid"], dics["xmh"], dics["xmmc"]);
                         return "OK";
                     }
                     else if (isRepeat == REPEAT_AJ)

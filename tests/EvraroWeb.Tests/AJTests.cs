@@ -128,12 +128,13 @@ namespace EvraroWeb.Tests
             string did = Row("AMS_Document_XM", "guid", d)["ID"].ToString();
             string same = NewVolume(c, "P2-S");
             string other = NewVolume(c, "P2-O");
-            NewVolume(d, "P2-S");
+            string own = NewVolume(d, "P2-S");
             Assert.Equal("两个项目下存在相同的 案卷号,相同的案卷暂未处理", Aj("saveproinfo", "xmid", did, "type", "merge", "data", "guid=" + d + "&xmh=P2-004&xmmc=x&xmfzr=王&jd=方案"));
             Assert.Equal(1, Find("AMS_Document_XM", "guid", c).Rows.Count);
             Assert.Equal("P2-005", Row("AMS_Document_XM", "guid", d)["项目号"]);
             Assert.Equal(c, Row("AMS_Document_AJ", "guid", same)["xmguid"]);
             Assert.Equal(d, Row("AMS_Document_AJ", "guid", other)["xmguid"]);
+            Assert.Equal("P2-005", Row("AMS_Document_AJ", "guid", own)["项目号"]);
 
             Assert.Equal("合并项目失败", Aj("saveproinfo", "xmid", did, "type", "merge", "data", "guid=" + d + "&xmh=P2-999&xmmc=x&jd=方案"));
         }

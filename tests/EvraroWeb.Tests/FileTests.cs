@@ -135,6 +135,7 @@ namespace EvraroWeb.Tests
             Assert.Equal("两个项目下存在相同的 文件编号,相同的文件暂未处理", Post("zhangsan", A + "SaveProInfo?xmid=" + keep["ID"], "data", form, "type", "merge"));
             Assert.Equal(other["guid"], Row("select xmguid from AMS_Document_WJ where 文件编号='MG-A' and xmguid!='" + kg + "'")[0]);
             Assert.Equal(kg, Row("select xmguid from AMS_Document_WJ where 文件编号='MG-B'")[0]);
+            Assert.Equal("MG-1", Row("select 项目号 from AMS_Document_WJ where 文件编号='MG-A' and xmguid='" + kg + "'")[0]);
             Assert.Equal("MG-3", Row("select 项目号 from AMS_Document_XM where guid='" + other["guid"] + "'")[0]);
             Assert.Equal("MG-1", Row("select 项目号 from AMS_Document_XM where guid='" + kg + "'")[0]);
             Assert.Equal("合并项目失败", Post("zhangsan", A + "SaveProInfo?xmid=" + keep["ID"], "data", "guid=" + kg + "&xmh=MG-0&xmmc=x&jd=施工", "type", "merge"));
