@@ -21,9 +21,8 @@ namespace PelroDex.Base
             string retVal = "";
             if (sortField != "")
             {
-                // A "m_" anywhere in the name triggers the cut, but the cut always removes the
-                // first two characters, so "m_Name" becomes "Name".
-                if (sortField.IndexOf("m_") != -1)
+                // A leading "m_" is cut, so "m_Name" becomes "Name".
+                if (sortField.StartsWith("m_"))
                 {
                     sortField = sortField.Substring(2);
                 }
