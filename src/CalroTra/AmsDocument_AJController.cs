@@ -487,6 +487,8 @@ namespace CalroTra
                     //id当做DB_DEPARTMENT表的ID
                     data.Append("id:\"").Append(dr["ID"].ToString()).Append("\"");
                     String guid = dr["GUID"].ToString();
+                    _uids.Add(guid);
+                    _ids.Add(dr["ID"].ToString());
                     data.Append(",guid:\"").Append(guid).Append("\"");
                     data.Append(",text:\"").Append(dr["DWMC"].ToString()).Append("\"");
                     data.Append(",father_id:\"").Append(dr["Father_ID"].ToString()).Append("\"");
@@ -798,7 +800,9 @@ namespace CalroTra
             {
                 reProSum = EMPTY_PRO;//现阶段此项目下没有文卷
             }
-            if (isRepeat == 0)
+            //移交中、已移交的案卷文件还在原项目下时，保留原项目
+            if (isRepeat == 0 && dbIsNull(SQLCommon.GetDataInfo("AMS_Document_AJ", "xmguid", BeMerProDr["guid"].ToString(), ""))
+                && dbIsNull(SQLCommon.GetDataInfo("AMS_Document_WJ", "xmguid", BeMerProDr["guid"].ToString(), "")))
             {
                 SQLCommon.DelDataInfo("AMS_Document_XM", "id", BeMerProDr["id"].ToString());
             }
@@ -977,7 +981,6 @@ namespace CalroTra
                 map.Add("项目号", drPro["项目号"].ToString());
                 map.Add("项目名称", drPro["项目名称"].ToString());
                 map.Add("项目负责人", drPro["项目负责人"].ToString());
-                map.Add("状态", "待提交");
 
                 if (string.IsNullOrEmpty(ajid))//添加
                 {
@@ -988,6 +991,7 @@ namespace CalroTra
                     map.Add("创建人", SessionUserName);
                     map.Add("总页数", "0");
                     map.Add("文件数", "0");
+                    map.Add("状态", "待提交");
 
                     //新增
                     long addOk = SQLCommon.AddDataInfo(map.Keys.ToArray(), map.Values.ToArray(), "AMS_Document_AJ", "ID", "");
@@ -2098,7 +2102,7 @@ namespace CalroTra
                     dr.BeginEdit();
                     if (dr["状态"].ToString().Equals("") && type == "pro")
                         dr["状态"] = "在研";
-                    else if (dr["状态"].ToString().Equals("") && (type == "aj" || type == "wj" || type == "yjdaj" || type == "yjdwj"))
+                    else if (dr["状态"].ToString().Equals("") && (type == "aj" || type == "prowj" || type == "ajwj" || type == "yjdaj" || type == "yjdwj"))
                         dr["状态"] = "待提交";
                     dr.EndEdit();
                 }
@@ -3146,7 +3150,7 @@ namespace CalroTra
                 for (int n = 1; n < tj.Length; n++)
                 {
                     string[] each_tj = tj[n].Split('=');
-                    if (each_tj.Length >= 1)
+                    if (each_tj.Length > 1)
                     {
                         if (each_tj[1].Trim().Length >= 1)
                         {
@@ -3268,7 +3272,7 @@ namespace CalroTra
                 for (int n = 1; n < tj.Length; n++)
                 {
                     string[] each_tj = tj[n].Split('=');
-                    if (each_tj.Length >= 1)
+                    if (each_tj.Length > 1)
                     {
                         if (each_tj[1].Trim().Length >= 1)
                         {

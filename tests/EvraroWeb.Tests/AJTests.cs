@@ -321,6 +321,13 @@ namespace EvraroWeb.Tests
             Assert.Equal(1, Find("AMS_Document_WJ", "guid", loose["guid"].ToString()).Rows.Count);
             Assert.Equal(0, Find("AMS_Document_WJ", "guid", free["guid"].ToString()).Rows.Count);
 
+            // 移交中：改案卷不改状态；并入别的项目时原项目留着
+            Assert.Equal("OK", Aj("saveajinfo", "ajid", Row("AMS_Document_AJ", "guid", aj)["ID"].ToString(), "xmid", xm, "data", "ajh=P8-AJ&ajmc=改名"));
+            Assert.Equal("移交中", Row("AMS_Document_AJ", "guid", aj)["状态"]);
+            string m = NewProject("P8-002");
+            Assert.Equal("OK", Aj("saveproinfo", "xmid", Row("AMS_Document_XM", "guid", m)["ID"].ToString(), "type", "merge", "data", "guid=" + m + "&xmh=P8-001&xmmc=x&xmfzr=王&jd=方案"));
+            Assert.Equal(1, Find("AMS_Document_XM", "guid", xm).Rows.Count);
+
             // 撤回：回到 待提交，仍在移交单中，接收副本删除
             Assert.Equal("OK", Post(U, "/AmsDocument_AJ/backyjd?yjdid=" + id));
             Assert.Equal("待提交", Row("AMS_Document_YJ", "ID", id)["状态"]);
