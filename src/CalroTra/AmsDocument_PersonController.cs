@@ -168,7 +168,7 @@ namespace CalroTra
             }
             if (SQL.GetSQLtype() == SQLType.Oracle)
             {
-                throw new NotImplementedException("ORACLE数据库未实现此方法");
+                return "NVL(" + field + ",' ')!=' '";
             }
             return "ISNULL(" + field + ",'')!=''";
         }
@@ -249,8 +249,8 @@ namespace CalroTra
             string ids = F("ids");
 
             string idStr = SqlInList(ids);
-            string selectSql = $"select * from AMS_Document_WJ where id in('{idStr}') and {SQLCommon.getIsNull("移交单编号")} and (状态='待提交' or ISNULL(状态,'')='')";
-            DataSet sds = SQLCommon.DataSetSQL(selectSql);
+            string selectSql = $"select * from AMS_Document_WJ where id in('{idStr}') and {SQLCommon.getIsNull("移交单编号")} and (状态='待提交' or ISNULL(状态,'')='') and 创建人=@创建人";
+            DataSet sds = SQLCommon.DataSetSQL(selectSql, new SqlParameter("@创建人", um.UserName));
             if (dbIsNull(sds))
             {
                 return msg(false, "数据有误,请刷新后重试!");
@@ -726,7 +726,7 @@ namespace CalroTra
                 string id = F("id");
                 string yjdSql = "select * from AMS_Document_YJ where ID = '" + SqlText(id) + "'";
                 DataSet yjdSDs = SQLCommon.ExecDataSetSQLScript(yjdSql);
-                if (yjdSDs != null)
+                if (yjdSDs != null && yjdSDs.Tables[0].Rows[0]["创建人"].ToString() == um.UserName)
                 {
                     string yjdbh = yjdSDs.Tables[0].Rows[0]["移交单编号"].ToString();
                     string 状态 = yjdSDs.Tables[0].Rows[0]["状态"].ToString();
@@ -856,7 +856,7 @@ namespace CalroTra
                 //添加条件  未提交/（状态 ='待提交' or 状态 is Null ）
                 string yjdSql = "select * from AMS_Document_YJ where ID = '" + SqlText(id) + "' and (状态='待提交' or " + SQLCommon.getIsNull("状态") + ") ";
                 DataSet yjdDs = SQLCommon.DataSetSQL(yjdSql);
-                if (dbIsNull(yjdDs))
+                if (dbIsNull(yjdDs) || yjdDs.Tables[0].Rows[0]["创建人"].ToString() != um.UserName)
                 {
                     return msg(false, "数据有误,请刷新后重试!");
                 }
@@ -923,7 +923,7 @@ namespace CalroTra
                 string id = F("id");
                 string yjdSql = "select * from AMS_Document_YJ where ID = '" + SqlText(id) + "'";
                 DataSet yjdDs = SQLCommon.ExecDataSetSQLScript(yjdSql);
-                if (yjdDs != null)
+                if (yjdDs != null && yjdDs.Tables[0].Rows[0]["创建人"].ToString() == um.UserName)
                 {
                     string yjdbh = yjdDs.Tables[0].Rows[0]["移交单编号"].ToString();
                     string 状态 = yjdDs.Tables[0].Rows[0]["状态"].ToString();
@@ -1347,7 +1347,7 @@ namespace CalroTra
             param.Add("二级部门名称", um.二级部门名称);
             if (!string.IsNullOrEmpty(ajid))
             {
-                param.Add("案卷号", drajMain["案卷号"].ToString());
+                param["案卷号"] = drajMain["案卷号"].ToString();
                 param.Add("案卷标题", drajMain["案卷名称"].ToString());
             }
                  
@@ -1372,6 +1372,7 @@ namespace CalroTra
                 else
                 {
                     InsertLog(um, IP, "档案二级-文件登记与移交-新增项目文件", $"添加失败,文件编号:[{req["wjbh"]}],文件名称:[{req["wjmc"]}],密级:[{req["mj"]}]", newGuid);
+                    return this.msg(false, "添加失败");
                 }
                 return this.msg(true, "OK");
 
@@ -1400,6 +1401,7 @@ namespace CalroTra
                 else
                 {
                     InsertLog(um, IP, "档案二级-文件登记与移交-修改文件", $"修改失败{changeInfo}", dr["guid"].ToString());
+                    return this.msg(false, "修改失败");
                 }
                 return this.msg(true, "OK");
             }
@@ -2127,7 +2129,7 @@ namespace CalroTra
                 string[] yjdbmValue = { um.UserName, "kjdayj", audit, time };
                 string[] yjdbmName = { "auditman", "auditname", "auditgreen", "audittime" };
                 long saveToDB = SQLCommon.AddDataInfo(yjdbmName, yjdbmValue, "auditgreen", "ID", "");
-                if (saveToDB >= 0)
+                if (saveToDB > 0)
                 {
                     return msg(true, "");
                 }
@@ -2303,6 +2305,10 @@ namespace CalroTra
             string fguid = F("fguid");
             //表名
             string tb = F("tb");
+            if (!new string[] { "AMS_Document_WJ", "AMS_Document_Received_WJ" }.Contains(tb, StringComparer.OrdinalIgnoreCase))
+            {
+                return msg(false, "更新文件信息失败");
+            }
             string sql = $"SELECT * FROM WORKFLOWUPLOADFILE WHERE pguid = '{SqlText(fguid)}'";
             DataSet ds = SQLCommon.GetDsSql(sql);
             if (ds == null || ds.Tables.Count == 0)
@@ -2536,6 +2542,7 @@ namespace CalroTra
 
 
 
+            int ok = 1;
             foreach (DataRow row in ds.Tables[0].Rows)
             {
                 List<string> sl = new List<string>();
@@ -2546,9 +2553,9 @@ namespace CalroTra
                 string[] nameArr = allCountCol.ToArray();
                 string[] nameVal = sl.ToArray();
                 long saveToDB = SQLCommon.AddDataInfo(nameArr, nameVal, "AMS_DOCUMENT_WJ", "ID", "");
-
+                if (saveToDB <= 0) ok = 0;
             }
-            return 1;
+            return ok;
         }
 
         /// <summary>
@@ -2654,6 +2661,10 @@ namespace CalroTra
         {
             string userName = F("username");
             string phone = F("newphone");
+            if (!string.Equals(userName, um.UserName, StringComparison.OrdinalIgnoreCase))
+            {
+                return msg(false, "无访问权限");
+            }
             int saveToDB;
             saveToDB = SQLCommon.UpdateDataInfo("联系电话", phone ?? "", "USERMNG", "登录名", userName ?? "");
 

@@ -75,6 +75,7 @@ namespace EvraroWeb.Tests
             Assert.Equal("zhangsan", me.GetProperty("um_userName").GetString());
             Assert.Equal("生产部", me.GetProperty("um_erDepartment").GetString());
             Assert.True(Ok(Post("lisi", P + "setUsermngChange", "username", "lisi", "newphone", "13911112222")));
+            Assert.Equal("无访问权限", Text(Post("zhangsan", P + "setUsermngChange", "username", "lisi", "newphone", "13800000000")));
             Assert.Equal("13911112222", Val("select 联系电话 from USERMNG where 登录名='lisi'"));
             Assert.Equal("{success:true,yjbm:'技术部(JSB)',phonenumber:'13911112222'}", Post("lisi", P + "getInitMsg"));
         }
@@ -102,6 +103,9 @@ namespace EvraroWeb.Tests
             Assert.False(r["修改时间"] is DBNull);
             Assert.True(Ok(Post("zhangsan", P + "UpdateElectronicInfo", "fguid", r["guid"].ToString(), "tb", "AMS_Document_WJ")));
             Assert.Equal("无|0", Val("select Electronic, ElectronicNum from AMS_Document_WJ where ID=" + id));
+            // 选了案卷时案卷号取自案卷
+            Assert.Equal("OK", Text(Post("zhangsan", P + "saveWJInfo", "xmid", "RG-X", "ajid", "RG-AJ", "data", "wjbh=RG-4&wjmc=x&mj=非密&tm=RG-T4&yajh=AJ-7")));
+            Assert.Equal("AJ-9", Val("select 案卷号 from AMS_Document_WJ where 条码='RG-T4'"));
         }
 
         [Fact]
@@ -168,6 +172,7 @@ namespace EvraroWeb.Tests
             Assert.Equal(inOrder, Val("select ID from AMS_Document_WJ where ID in (" + free + "," + inOrder + ")"));
             Assert.Equal("删除成功,文件编号:[DL-1],文件名称:[文件DL-1]", Val("select 内容 from SYS_OPERATELOG where 类别='档案二级-文件登记与移交-删除文件' and 登录名='lisi'"));
             Assert.Equal("数据有误,请刷新后重试!", Text(Post("lisi", P + "delWJ", "ids", free)));
+            Assert.Equal("数据有误,请刷新后重试!", Text(Post("lisi", P + "delWJ", "ids", AddWJ("zhangsan", "DL-5"))));
         }
 
         [Fact]
@@ -203,6 +208,7 @@ namespace EvraroWeb.Tests
             Assert.Equal("移交中", Val("select 状态 from AMS_Document_WJ where ID=" + f1));
             Assert.Equal("OR-1", Codes(Post("zhangsan", P + "LoadYJDWJ?yjdbh=" + bh + "&yjdzt=移交中")));
             Assert.Equal("1|1|1", Val("select (select count(*) from AMS_Document_WJ_YJ_Log where 操作='提交' and 移交单编号='" + bh + "'), (select count(*) from AMS_Document_YJ_Log where 移交单编号='" + bh + "'), (select count(*) from AMS_Document_Received_WJ where 移交单编号='" + bh + "')"));
+            Assert.Equal("参数错误", Text(Post("lisi", P + "backYJD", "id", yjd)));
             Assert.True(Ok(Post("zhangsan", P + "backYJD", "id", yjd)));
             Assert.Equal("待提交|待提交|0|1", Val("select y.状态, w.状态, (select count(*) from AMS_Document_Received_WJ where 移交单编号='" + bh + "'), (select count(*) from AMS_Document_WJ_YJ_Log where 操作='撤回' and 移交单编号='" + bh + "') from AMS_Document_YJ y, AMS_Document_WJ w where y.ID=" + yjd + " and w.ID=" + f1));
             Assert.Equal("移交单下已经添加了文件,不允许删除", Post("zhangsan", P + "beforedelyjd", "id", yjd));
@@ -214,6 +220,7 @@ namespace EvraroWeb.Tests
         {
             string yjd = NewYJD("lisi");
             Assert.Equal("OK", Post("lisi", P + "beforedelyjd", "id", yjd));
+            Assert.Equal("数据有误,请刷新后重试!", Text(Post("zhangsan", P + "delYJD", "id", yjd)));
             Assert.Equal("OK", Text(Post("lisi", P + "delYJD", "id", yjd)));
             Assert.Equal(0, Rows("select * from AMS_Document_YJ where ID=" + yjd).Rows.Count);
             Assert.Equal("数据有误,请刷新后重试!", Text(Post("lisi", P + "delYJD", "id", yjd)));
