@@ -72,7 +72,7 @@ namespace CalroTra
             {
                 if (sortField != "")
                 { 
-                    if (sortField.IndexOf("m_") != -1)
+                    if (sortField.StartsWith("m_"))
                     {
                         sortField = sortField.Substring(2);
                     }
@@ -161,7 +161,7 @@ namespace CalroTra
             {
                 if (sortField != "")
                 {
-                    if (sortField.IndexOf("m_") != -1)
+                    if (sortField.StartsWith("m_"))
                     {
                         sortField = sortField.Substring(2);
                     }
@@ -250,7 +250,7 @@ namespace CalroTra
             {
                 if (sortField != "")
                 {
-                    if (sortField.IndexOf("m_") != -1)
+                    if (sortField.StartsWith("m_"))
                     {
                         sortField = sortField.Substring(2);
                     }
@@ -1239,7 +1239,7 @@ namespace CalroTra
             {                
                 if (sortField != "")
                 {
-                    if (sortField.IndexOf("m_") != -1)
+                    if (sortField.StartsWith("m_"))
                     {
                         sortField = sortField.Substring(2);
                     }
@@ -1771,7 +1771,7 @@ namespace CalroTra
             {
                 if (sortField != "")
                 {
-                    if (sortField.IndexOf("m_") != -1)
+                    if (sortField.StartsWith("m_"))
                     {
                         sortField = sortField.Substring(2);
                     }
@@ -1973,7 +1973,7 @@ namespace CalroTra
             {
                 if (sortField != "")
                 {
-                    if (sortField.IndexOf("m_") != -1)
+                    if (sortField.StartsWith("m_"))
                     {
                         sortField = sortField.Substring(2);
                     }
@@ -2137,7 +2137,7 @@ namespace CalroTra
 
                 if (sortField != "")
                 {
-                    if (sortField.IndexOf("m_") != -1)
+                    if (sortField.StartsWith("m_"))
                     {
                         sortField = sortField.Substring(2);
                     }
@@ -2204,7 +2204,7 @@ namespace CalroTra
             #region 构建查询
             if (sortField != "")
             {
-                if (sortField.IndexOf("m_") != -1)
+                if (sortField.StartsWith("m_"))
                 {
                     sortField = sortField.Substring(2);
                 }
@@ -2253,7 +2253,7 @@ namespace CalroTra
             #region 构建查询
             if (sortField != "")
             {
-                if (sortField.IndexOf("m_") != -1)
+                if (sortField.StartsWith("m_"))
                 {
                     sortField = sortField.Substring(2);
                 }
@@ -2857,7 +2857,7 @@ namespace CalroTra
             #region 构建查询
             if (sortField != "")
             {
-                if (sortField.IndexOf("m_") != -1)
+                if (sortField.StartsWith("m_"))
                 {
                     sortField = sortField.Substring(2);
                 }
@@ -3125,7 +3125,7 @@ namespace CalroTra
             #region 构建查询
             if (sortField != "")
             {
-                if (sortField.IndexOf("m_") != -1)
+                if (sortField.StartsWith("m_"))
                 {
                     sortField = sortField.Substring(2);
                 }
@@ -3247,7 +3247,7 @@ namespace CalroTra
             #region 构建查询
             if (sortField != "")
             {
-                if (sortField.IndexOf("m_") != -1)
+                if (sortField.StartsWith("m_"))
                 {
                     sortField = sortField.Substring(2);
                 }

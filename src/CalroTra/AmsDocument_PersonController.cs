@@ -1740,7 +1740,7 @@ namespace CalroTra
                 if (sortField != "")
                 {
                     //排序字段正常为表中的字段，如果是自定义列表需去掉排序字段中 m_。
-                    if (!(sortField.IndexOf("m_") == -1))
+                    if (sortField.StartsWith("m_"))
                     {
                         sortField = sortField.Substring(2);
                     }
@@ -1924,7 +1924,7 @@ namespace CalroTra
                 if (sortField != "")
                 {
                     //排序字段正常为表中的字段，如果是自定义列表需去掉排序字段中 m_。
-                    if (!(sortField.IndexOf("m_") == -1))
+                    if (sortField.StartsWith("m_"))
                     {
                         sortField = sortField.Substring(2);
                     }
