@@ -89,7 +89,7 @@ namespace CalroTra
             GetRightSqlwhere(um);//权限
             foreach (string key in mlsort.Keys)
             {
-                if (!dictionary.ContainsKey(key))
+                if (!dictionary.ContainsKey(mlsort[key]))
                 {
                     dictionary.Add(mlsort[key], mlsort[key]);
                 }
@@ -294,7 +294,7 @@ namespace CalroTra
             {
                 if (str.Trim() == "")
                 { continue; }
-                if(red.Contains(str.ToLower()))
+                if(red.Exists((string x) => x.ToLower() == str.ToLower()))
                 { continue; }
                 red.Add(str);
             }
@@ -428,6 +428,7 @@ namespace CalroTra
                 string[] keys = new List<string>(pairs.Keys).ToArray();
                 string[] values = new List<string>(pairs.Values).ToArray();
                 long count1 = DBUtility.SQLCommon.AddDataInfo(keys, values, "AMS_Document_jieyue", "ID", "");
+                if (count1 < 1) continue;
                 DBUtility.SQLCommon.AddDataInfo(new string[] { "id", "pguid", "wjguid" }, new string[] { count1.ToString(), pguid, row["guid"].ToString() }, "借阅申请_借阅单目录信息", "", "");
                 count1 = DBUtility.SQLCommon.UpdateTableData("AMS_Document_WJ", new string[] { "状态" }, new string[] { "借阅审核中" }, " guid=@guid", new SqlParameter("@guid", row["guid"].ToString()));
                 if (count1 > 0)
@@ -533,6 +534,7 @@ namespace CalroTra
                     pairs.Add("二级部门名称", um.二级部门名称);
                     pairs.Remove("密级");
                     long tag = DBUtility.SQLCommon.AddDataInfo(pairs.Keys.ToArray(), pairs.Values.ToArray(), "AMS_Document_jieyue", "ID", "");
+                    if (tag < 1) continue;
                     DBUtility.SQLCommon.AddDataInfo(new string[] { "id", "pguid", "wjguid" }, new string[] { tag.ToString(), pguid, row["guid"].ToString() }, "借阅申请_借阅单目录信息", "", "");
                     tag = DBUtility.SQLCommon.UpdateTableData("AMS_Document_WJ", new string[] { "状态" }, new string[] { "借阅审核中" }, " guid=@guid", new SqlParameter("@guid", row["guid"].ToString()));
                     if (tag > 0)
@@ -940,6 +942,10 @@ namespace CalroTra
                             return this.msg(false, "请选择要借出的项目");
                         }
                         defaultinfo += ")";
+                        //同按条码借出：本二级部门，已审核的只借给申请人
+                        defaultinfo += " and 二级部门代码=@二级部门代码 and (isnull(状态,'') not in ('已借阅','已审核','借阅审核中','已移交') or (状态='已审核' and (select top 1 aj.借出人username from AMS_Document_jieyue aj,AMS_Document_WJ_apply awa where aj.PGguid=awa.GUID and 是否归还!='是' and aj.wjguid=AMS_Document_WJ.guid)=@借出人username))";
+                        list.Add(new SqlParameter("@二级部门代码", um.二级部门代码));
+                        list.Add(new SqlParameter("@借出人username", txm));
                     break;
                 case "borrow":
                     defaultinfo = " and 条码=@条码";
@@ -1101,7 +1107,11 @@ namespace CalroTra
                 return this.msg(false, "参数错误");
             }
             if (!isWorkFlowEdit(taskID)) return msge;
-            if (DBUtility.SQLCommon.DeleteTableData("AMS_Document_jieyue", "ID=@ID", new System.Data.SqlClient.SqlParameter("@ID", id)) > 0)
+            string msg = "";
+            WorkFlowTask w = ((WorkFlow)new WorkflowControl(SessionUserName, IP, Mac)).GetWorkFlowTaskInfoWFOnlyWorkflowAndForm("", taskID, out msg);
+            string pguid = dbIsNull(w.FormData) ? "" : w.FormData.Tables[0].Rows[0]["guid"].ToString();
+            DBUtility.SQLCommon.UpdateTableData("AMS_Document_WJ", new string[] { "状态" }, new string[] { null }, "状态='借阅审核中' and guid in (select wjguid from AMS_Document_jieyue where ID=@ID and PGguid=@PGguid)", new SqlParameter("@ID", id), new SqlParameter("@PGguid", pguid));
+            if (DBUtility.SQLCommon.DeleteTableData("AMS_Document_jieyue", "ID=@ID and PGguid=@PGguid", new System.Data.SqlClient.SqlParameter("@ID", id), new SqlParameter("@PGguid", pguid)) > 0)
             {
                 return this.msg(true, "删除成功");
             }
@@ -1356,10 +1366,15 @@ namespace CalroTra
             string id = Q("id");
             string stype = Q("stype");
             string tt = Q("tt");
-            if (id == "" || stype == "" || tt == "")
+            string taskID = Q("taskid") ?? "";
+            if (id == "" || stype == "" || tt == "" || taskID == "")
             {
                 return base.msg(false, "参数异常");
             }
+            if (!isWorkFlowEdit(taskID)) return msge;
+            string msg = "";
+            WorkFlowTask w = ((WorkFlow)new WorkflowControl(SessionUserName, IP, Mac)).GetWorkFlowTaskInfoWFOnlyWorkflowAndForm("", taskID, out msg);
+            string pguid = dbIsNull(w.FormData) ? "" : w.FormData.Tables[0].Rows[0]["guid"].ToString();
             if (stype == "1") stype = "下载";
             else if (stype == "2") stype = "浏览";
             else if (stype == "3") stype = "原件";
@@ -1372,8 +1387,8 @@ namespace CalroTra
                 tt = "1";
             else tt = "0";
 
-            int result = DBUtility.SQLCommon.UpdateTableData("借阅申请_借阅单目录信息", new string[] { stype }, new string[] { tt }, "id=@id", new System.Data.SqlClient.SqlParameter("@id", id));
-            if (stype == "原件") result = DBUtility.SQLCommon.UpdateTableData("借阅申请_借阅单目录信息", new string[] { "原件借阅" }, new string[] { tt }, "id=@id", new System.Data.SqlClient.SqlParameter("@id", id));
+            int result = DBUtility.SQLCommon.UpdateTableData("借阅申请_借阅单目录信息", new string[] { stype }, new string[] { tt }, "id=@id and pguid=@pguid", new System.Data.SqlClient.SqlParameter("@id", id), new SqlParameter("@pguid", pguid));
+            if (stype == "原件") result = DBUtility.SQLCommon.UpdateTableData("借阅申请_借阅单目录信息", new string[] { "原件借阅" }, new string[] { tt }, "id=@id and pguid=@pguid", new System.Data.SqlClient.SqlParameter("@id", id), new SqlParameter("@pguid", pguid));
             if (result > 0)
             {
                 return base.msg(true, tt);

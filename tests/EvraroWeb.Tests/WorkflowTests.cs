@@ -97,9 +97,15 @@ namespace EvraroWeb.Tests
 
             string jy1 = One("select ID from AMS_Document_jieyue where wjguid=@v", "rf1"), jy2 = One("select ID from AMS_Document_jieyue where wjguid=@v", "rf2");
             string item = ml.GetProperty("data")[0].GetProperty("jyID").ToString();
-            Assert.Equal("1", Text(Post("zhangsan", W + "AmsDocumentWorkflow_select?id=" + item + "&stype=2&tt=true")));
+            Assert.Equal("1", Text(Post("zhangsan", W + "AmsDocumentWorkflow_select?id=" + item + "&stype=2&tt=true&taskid=" + r[0])));
             Assert.Equal("1", One("select 浏览 from 借阅申请_借阅单目录信息 where id=@v", item));
+            // 别人借阅单的条目，不能借自己的任务修改或删除
+            Borrow("lisi", File("rf3", "JSB", "非密"));
+            string jy3 = One("select ID from AMS_Document_jieyue where wjguid=@v", "rf3");
+            Assert.Equal("修改数据异常", Text(Post("zhangsan", W + "AmsDocumentWorkflow_select?id=" + jy3 + "&stype=2&tt=true&taskid=" + r[0])));
+            Assert.Equal("删除失败", Text(Post("zhangsan", W + "AmsDocumentWorkflow_del?taskid=" + r[0] + "&id=" + jy3)));
             Assert.Equal("删除成功", Text(Post("zhangsan", W + "AmsDocumentWorkflow_del?taskid=" + r[0] + "&id=" + jy1)));
+            Assert.Equal("", One("select 状态 from AMS_Document_WJ where guid=@v", "rf1"));
             Assert.Equal("删除失败", Text(Post("zhangsan", W + "AmsDocumentWorkflow_del?taskid=" + r[0] + "&id=" + jy1)));
             Post("zhangsan", W + "AmsDocumentWorkflow_del?taskid=" + r[0] + "&id=" + jy2);
             Assert.Equal("获取流程失败或没有添加图号！", Text(Post("zhangsan", W + "AmsDocumentWorkflow_check?djh=" + r[1])));
@@ -108,11 +114,17 @@ namespace EvraroWeb.Tests
         [Fact]
         public void LendingDesk()
         {
-            File("ld1", "BGS", "非密");
+            string ld1 = File("ld1", "BGS", "非密");
             Assert.Contains("url:'/AmsDocumentWork/AmsDocumentBorrowmng_getml?type=manager'", Post("dagly", W + "AmsDocumentBorrowmng_getinfo?type=manager"));
             Assert.Equal("条码异常", Text(Post("dagly", W + "AmsDocumentBorrowmng_lendto?type=borrow", "tm", "NOPE", "user", "lisi")));
             Assert.Equal("", Text(Post("dagly", W + "AmsDocumentBorrowmng_lendto?type=borrow", "tm", "TM-ld1", "name", "李四", "user", "lisi", "bmcode", "JSB", "bmname", "技术部")));
             Assert.Equal("已借阅", One("select 状态 from AMS_Document_WJ where guid=@v", "ld1"));
+            // 多选借出：已借出的和别的二级部门的文件不借
+            string ld3 = File("ld3", "BGS", "非密"), ld4 = File("ld4", "SCB", "非密");
+            Assert.Equal("", Text(Post("dagly", W + "AmsDocumentBorrowmng_lendto?type=borrowmul", "ids", ld1 + "," + ld3 + "," + ld4, "name", "张三", "user", "zhangsan")));
+            Assert.Equal("1", One("select count(*) from AMS_Document_jieyue where wjguid=@v", "ld1"));
+            Assert.Equal("已借阅", One("select 状态 from AMS_Document_WJ where guid=@v", "ld3"));
+            Assert.Equal("", One("select 状态 from AMS_Document_WJ where guid=@v", "ld4"));
             Assert.Contains("TM-ld1", Post("dagly", W + "AmsDocumentBorrowmng_getml?type=manager"));
             Assert.Contains("TM-ld1", Post("dagly", W + "AmsDocumentBorrowmng_getml?type=borrow"));
             string jy = One("select ID from AMS_Document_jieyue where wjguid=@v", "ld1");
