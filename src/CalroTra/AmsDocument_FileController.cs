@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Web;
@@ -941,6 +942,7 @@ namespace CalroTra
                     else
                     {
                         base.InsertLog(um, IP, "档案二级-文件登记与移交-新增项目", "添加失败,项目号:[" + dics["xmh"] + "],阶段:[" + dics["jd"] + "],二级部门代码:[" + um.二级部门代码 + "],二级部门名称:[" + um.二级部门名称 + "]", rowGuid);
+                        return "添加失败";
                     }
                     return "OK";
                 }
@@ -1050,7 +1052,7 @@ namespace CalroTra
                 tempDics.Add("项目名称", drPro["项目名称"].ToString());
                 if (!string.IsNullOrEmpty(ajid))
                 {
-                    tempDics.Add("案卷号", drAJ["案卷号"].ToString());
+                    tempDics["案卷号"] = drAJ["案卷号"].ToString();
                     tempDics.Add("案卷标题", drAJ["案卷名称"].ToString());
                 }
                 if (string.IsNullOrEmpty(wjid))
@@ -1072,6 +1074,7 @@ namespace CalroTra
                     else
                     {
                         base.InsertLog(um, IP, "档案二级-文件登记与移交-新增项目文件", "添加失败,文件编号:[" + dics["wjbh"] + "],文件名称:[" + dics["wjmc"] + "],密级:[" + dics["mj"] + "]", rowGuid);
+                        return msg(false, "添加失败");
                     }
                     return msg(true, "");
                 }
@@ -1309,8 +1312,8 @@ namespace CalroTra
                 {
                     return msg(false, "错误的参数");
                 }
-                string sql = "select * from AMS_Document_WJ where guid='" + SqlEscape(guid) + "'";
-                ds = DBUtility.SQLCommon.DataSetSQL(sql);
+                string sql = "select * from AMS_Document_WJ where guid='" + SqlEscape(guid) + "' and 二级部门代码=@二级部门代码 and " + GetMjWithUserSMDJTemp();
+                ds = DBUtility.SQLCommon.DataSetSQL(sql, new SqlParameter("@二级部门代码", um.二级部门代码));
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
                     return msg(false, "错误的数据");
@@ -1414,8 +1417,8 @@ namespace CalroTra
                 {
                     return msg(false, "异常操作");
                 }
-                string sql = "select * from AMS_Document_WJ where guid='" + SqlEscape(guid) + "'";
-                DataSet ds = DBUtility.SQLCommon.DataSetSQL(sql);
+                string sql = "select * from AMS_Document_WJ where guid='" + SqlEscape(guid) + "' and 二级部门代码=@二级部门代码 and " + GetMjWithUserSMDJTemp();
+                DataSet ds = DBUtility.SQLCommon.DataSetSQL(sql, new SqlParameter("@二级部门代码", um.二级部门代码));
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
                     return msg(false, "错误的数据");
@@ -1468,8 +1471,8 @@ namespace CalroTra
                 {
                     return Json(msg(false, "异常操作"));
                 }
-                string sql = "select * from AMS_Document_WJ where guid='" + SqlEscape(guid) + "'";
-                DataSet ds = DBUtility.SQLCommon.DataSetSQL(sql);
+                string sql = "select * from AMS_Document_WJ where guid='" + SqlEscape(guid) + "' and 二级部门代码=@二级部门代码 and " + GetMjWithUserSMDJTemp();
+                DataSet ds = DBUtility.SQLCommon.DataSetSQL(sql, new SqlParameter("@二级部门代码", um.二级部门代码));
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
                     return Json(msg(false, "错误的数据"));

@@ -109,6 +109,9 @@ namespace EvraroWeb.Tests
             Assert.Equal("新名", Row("select 项目名称 from AMS_Document_XM where guid='" + g + "'")[0]);
             Assert.Equal("SP-2", Row("select 项目号 from AMS_Document_WJ where xmguid='" + g + "'")[0]);
             Assert.Equal("数据错误", Post("zhangsan", A + "SaveProInfo?xmid=99999", "data", "guid=x&xmh=SP-9&xmmc=x&jd=施工"));
+            // 库里写入失败时不答 OK
+            DBUtility.SQLCommon.ExecuteSQL("create trigger SP_F before insert on AMS_Document_XM when new.项目号='SP-F' begin select raise(abort,'x'); end");
+            Assert.Equal("添加失败", Post("zhangsan", A + "SaveProInfo", "data", "xmh=SP-F&xmmc=x&jd=施工"));
         }
 
         [Fact]
@@ -170,6 +173,14 @@ namespace EvraroWeb.Tests
             Assert.Equal("改名", Row("select 文件名称 from AMS_Document_WJ where ID=" + wj["ID"])[0]);
             Assert.Equal("参数错误,未找到项目信息", Text(Post("zhangsan", A + "SaveWJInfo", "xmid", "none", "data", "wjbh=SW-C")));
             Assert.Equal("参数错误,未找到案卷信息", Text(Post("zhangsan", A + "SaveWJInfo", "xmid", g, "ajid", "none", "data", "wjbh=SW-C")));
+            // 卷内文件：表单也带 yajh，案卷号取自案卷
+            Assert.Equal("OK", Post("zhangsan", "/AmsDocument_AJ/saveajinfo", "xmid", g, "data", "ajh=SW-J&ajmc=卷"));
+            string aj = Row("select guid from AMS_Document_AJ where 案卷号='SW-J'")[0].ToString();
+            Assert.True(Ok(Post("zhangsan", A + "SaveWJInfo", "xmid", g, "ajid", aj, "data", "wjbh=SW-D&wjmc=x&mj=非密&yajh=")));
+            Assert.Equal("SW-J", Row("select 案卷号 from AMS_Document_WJ where 文件编号='SW-D'")[0]);
+            // 库里写入失败时不答成功
+            DBUtility.SQLCommon.ExecuteSQL("create trigger SW_F before insert on AMS_Document_WJ when new.文件编号='SW-F' begin select raise(abort,'x'); end");
+            Assert.Equal("添加失败", Text(Post("zhangsan", A + "SaveWJInfo", "xmid", g, "data", "wjbh=SW-F&wjmc=x&mj=非密")));
         }
 
         [Fact]
@@ -193,7 +204,7 @@ namespace EvraroWeb.Tests
             Assert.Equal("文件编号【DW-B】在移交单【" + n + "】中，不允许删除！", Text(Post("zhangsan", A + "BeforeDelWJ", "ids", held["ID"].ToString())));
             Assert.Equal("数据有误,请刷新后重试!", Text(Post("zhangsan", A + "DelWJ", "ids", held["ID"].ToString())));
             Assert.True(Ok(Post("zhangsan", A + "BeforeDelWJ", "ids", free["ID"].ToString())));
-            Assert.True(Ok(Post("zhangsan", A + "DelWJ", "ids", free["ID"].ToString())));
+            Assert.True(Ok(Post("zhangsan", A + "DelWJ", "ids", free["ID"] + "," + held["ID"])));
             Assert.Equal(1, Rows("select * from AMS_Document_WJ where xmguid='" + g + "'").Rows.Count);
             Assert.Equal("数据有误,请刷新后重试!", Text(Post("zhangsan", A + "BeforeDelWJ", "ids", "99999")));
         }
@@ -331,6 +342,12 @@ namespace EvraroWeb.Tests
             string missing = await (await client.GetAsync(A + "DownloadElectronicsFile?guid=" + guid + "&filename=nope.pdf")).Content.ReadAsStringAsync();
             Assert.Equal("文件不存在", Text(JsonSerializer.Deserialize<string>(missing)));
 
+            // 别的部门看不到、下载不了、删不掉
+            HttpClient other = Factory.CreateClient();
+            other.DefaultRequestHeaders.Add("X-Remote-User", "lisi");
+            Assert.Equal("错误的数据", Text(JsonSerializer.Deserialize<string>(await other.GetStringAsync(A + "DownloadElectronicsFile?guid=" + guid + "&filename=" + System.Uri.EscapeDataString("扫描.pdf")))));
+            Assert.Equal("错误的数据", Text(Post("lisi", A + "GetElectronicsML?iguid=" + guid)));
+            Assert.Equal("错误的数据", Text(Post("lisi", A + "DelElectronicsFile?guid=" + guid + "&filename=" + System.Uri.EscapeDataString("扫描.pdf"))));
             Assert.True(Ok(Post("zhangsan", A + "DelElectronicsFile?guid=" + guid + "&filename=" + System.Uri.EscapeDataString("扫描.pdf"))));
             Assert.False(File.Exists(path));
             Assert.Equal("文件不存在", Text(Post("zhangsan", A + "DelElectronicsFile?guid=" + guid + "&filename=扫描.pdf")));
