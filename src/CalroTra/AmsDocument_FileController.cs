@@ -37,7 +37,7 @@ namespace CalroTra
                 for (int i = 1; i < strWhere.Length; i++)
                 {
                     string[] tmp = strWhere[i].Split('=');
-                    if (tmp.Length >= 1 && tmp[1].Trim().Length >= 1 && tmp[0] != "word")
+                    if (tmp.Length > 1 && tmp[1].Trim().Length >= 1 && tmp[0] != "word")
                     {
                         if (tmp[0].Trim() == "zt")
                         {//状态
@@ -90,7 +90,7 @@ namespace CalroTra
                 for (int i = 1; i < strWhere.Length; i++)
                 {
                     string[] tmp = strWhere[i].Split('=');
-                    if (tmp.Length >= 1 && tmp[1].Trim().Length >= 1 && tmp[0] != "word")
+                    if (tmp.Length > 1 && tmp[1].Trim().Length >= 1 && tmp[0] != "word")
                     {
                         if (tmp[0].Trim() == "isYj")
                         {//是否移交
@@ -234,7 +234,7 @@ namespace CalroTra
                 for (int i = 1; i < strWhere.Length; i++)
                 {
                     string[] tmp = strWhere[i].Split('=');
-                    if (tmp.Length >= 1 && tmp[1].Trim().Length >= 1 && tmp[0] != "word")
+                    if (tmp.Length > 1 && tmp[1].Trim().Length >= 1 && tmp[0] != "word")
                     {
                         if (tmp[1].Trim() != "" && IsSafeColumnName(tmp[0].Trim()))//硬性条件
                             tempSqlWhere += " and " + tmp[0] + " like '%" + SqlEscape(tmp[1]) + "%'";
@@ -1631,7 +1631,7 @@ namespace CalroTra
                     {
                         continue;
                     }
-                    GetAllFiles(dt, d.FullName, wjbh, id);
+                    GetAllFiles(dt, d.FullName + Path.DirectorySeparatorChar, wjbh, id);
                 }
             }
 
@@ -1979,7 +1979,7 @@ namespace CalroTra
                 for (int i = 1; i < strWhere.Length; i++)
                 {
                     string[] tmp = strWhere[i].Split('=');
-                    if (tmp.Length >= 1 && tmp[1].Trim().Length >= 1 && tmp[0] != "word")
+                    if (tmp.Length > 1 && tmp[1].Trim().Length >= 1 && tmp[0] != "word")
                     {
                         if (tmp[0].Trim() == "commonBH")
                         {
@@ -2063,7 +2063,7 @@ namespace CalroTra
                 for (int i = 1; i < strWhere.Length; i++)
                 {
                     string[] tmp = strWhere[i].Split('=');
-                    if (tmp.Length >= 1 && tmp[1].Trim().Length >= 1 && tmp[0] != "word")
+                    if (tmp.Length > 1 && tmp[1].Trim().Length >= 1 && tmp[0] != "word")
                     {
                         if (type == "yjd" && (tmp[0].Trim() == "ckDTJ" || tmp[0].Trim() == "ckJJZ" || tmp[0].Trim() == "ckYWC" || tmp[0].Trim() == "ckBoHui"))
                         {//查询状态时为关联查询，在状态为”待提交“下查询按关键词查询
@@ -2156,7 +2156,7 @@ namespace CalroTra
                         dr.BeginEdit();
                         if (dr["状态"].ToString().Equals("") && type == "pro")
                             dr["状态"] = "在研";
-                        else if (dr["状态"].ToString().Equals("") && (type == "aj" || type == "wj" || type == "yjdaj" || type == "yjdwj"))
+                        else if (dr["状态"].ToString().Equals("") && (type == "aj" || type == "prowj" || type == "ajwj" || type == "yjdaj" || type == "yjdwj"))
                             dr["状态"] = "待提交";
                         dr.EndEdit();
                     }
