@@ -1177,7 +1177,7 @@ namespace CalroTra
         {
             if (sortField != "")
             {
-                if (sortField.IndexOf("m_") != -1)
+                if (sortField.StartsWith("m_"))
                 {
                     sortField = sortField.Substring(2);
                 }
@@ -1220,7 +1220,7 @@ namespace CalroTra
         {
             if (sortField != "")
             {
-                if (sortField.IndexOf("m_") != -1)
+                if (sortField.StartsWith("m_"))
                 {
                     sortField = sortField.Substring(2);
                 }
