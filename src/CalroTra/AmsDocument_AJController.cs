@@ -725,6 +725,7 @@ namespace CalroTra
                     else
                     {
                         InsertLog(um, IP, "档案二级-文件登记与移交-新增项目", "添加失败,项目号:[" + proPara["xmh"] + "],阶段:[" + proPara["jd"] + "],二级部门代码:[" + um.二级部门代码 + "],二级部门名称:[" + um.二级部门名称 + "]", guid);
+                        return "添加失败";
                     }
                     return "OK";
                 }
@@ -1004,6 +1005,7 @@ namespace CalroTra
                     else
                     {
                         InsertLog(um, IP, "档案二级-文件登记与移交-新增案卷", "添加失败,案卷号:[" + ajPara["ajh"] + "],案卷名称:[" + ajPara["ajmc"] + "]", guid);
+                        return "添加失败";
                     }
                     return "OK";
                 }
@@ -1499,6 +1501,7 @@ namespace CalroTra
                     else
                     {
                         InsertLog(um, IP, "档案二级-文件登记与移交-新增项目文件", "添加失败,文件编号:[" + wjPara["wjbh"] + "],文件名称:[" + wjPara["wjmc"] + "],密级:[" + wjPara["mj"] + "]", guid);
+                        return "添加失败";
                     }
                     return "OK";
                 }

@@ -105,6 +105,9 @@ namespace EvraroWeb.Tests
             NewProject("P2-002", "");
             Assert.Equal("该项目已存在,请修改 项目号 或 阶段!", Aj("saveproinfo", "xmid", "", "data", "xmh=P2-002&jd="));
             Assert.Equal("OK", Post("lisi", "/AmsDocument_AJ/saveproinfo", "xmid", "", "data", "xmh=P2-001&jd=方案"));
+            // 库里写入失败时不答 OK
+            SQLCommon.ExecuteSQL("create trigger P2_F before insert on AMS_Document_XM when new.项目号='P2-F' begin select raise(abort,'x'); end");
+            Assert.Equal("添加失败", Aj("saveproinfo", "xmid", "", "data", "xmh=P2-F&jd=方案"));
 
             // 改成已有的 项目号/阶段：先问 Merge，不改；type=merge 后并入，原项目删除
             string a = Find("AMS_Document_XM", "项目号", "P2-001").Select("阶段='方案' and 二级部门代码='SCB'")[0]["guid"].ToString();
@@ -150,6 +153,8 @@ namespace EvraroWeb.Tests
             string id = row["ID"].ToString();
             Assert.Equal("该案卷已存在,请修改 案卷号!", Aj("saveajinfo", "ajid", "", "xmid", xm, "data", "ajh=P3-AJ&ajmc=x"));
             Assert.Equal("参数错误,未找到项目信息", Aj("saveajinfo", "ajid", "", "xmid", "none", "data", "ajh=P3-X&ajmc=x"));
+            SQLCommon.ExecuteSQL("create trigger P3_F before insert on AMS_Document_AJ when new.案卷号='P3-F' begin select raise(abort,'x'); end");
+            Assert.Equal("添加失败", Aj("saveajinfo", "ajid", "", "xmid", xm, "data", "ajh=P3-F&ajmc=x"));
             Assert.Equal("OK", Aj("saveajinfo", "ajid", id, "xmid", xm, "data", "ajh=P3-AJ&ajmc=新名"));
             Assert.Equal("新名", Row("AMS_Document_AJ", "guid", aj)["案卷名称"]);
             Assert.Equal(new[] { "P3-AJ" }, Column(Post(U, "/AmsDocument_AJ/loadajlist?xmguid=" + xm, "defaultwhere", "&isYj=1&searchwhere=新"), "案卷号"));
@@ -181,6 +186,8 @@ namespace EvraroWeb.Tests
             Assert.Equal("该文件编号已存在,请修改 文件编号!", Aj("savewjinfo", "wjid", "", "ajid", "", "xmid", xm, "data", "wjbh=P4-W1&wjmc=x&mj=非密"));
             Assert.Equal("该文件编号已存在,请修改 文件编号!", Aj("savewjinfo", "wjid", loose["ID"].ToString(), "ajid", "", "xmid", xm, "data", "wjbh=P4-W1&wjmc=x&mj=非密"));
             Assert.Equal("参数错误,未找到案卷信息", Aj("savewjinfo", "wjid", "", "ajid", "none", "xmid", xm, "data", "wjbh=P4-W3&wjmc=x&mj=非密"));
+            SQLCommon.ExecuteSQL("create trigger P4_F before insert on AMS_Document_WJ when new.文件编号='P4-F' begin select raise(abort,'x'); end");
+            Assert.Equal("添加失败", Aj("savewjinfo", "wjid", "", "ajid", "", "xmid", xm, "data", "wjbh=P4-F&wjmc=x&mj=非密"));
             Assert.Equal("OK", Aj("savewjinfo", "wjid", loose["ID"].ToString(), "ajid", "", "xmid", xm, "data", "wjbh=P4-W2&wjmc=改&mj=非密&ys=9"));
             Assert.Equal("改", Row("AMS_Document_WJ", "guid", loose["guid"].ToString())["文件名称"]);
 
