@@ -91,7 +91,7 @@ namespace CalroTra
                     for (int n = 1; n < tj.Length; n++)
                     {
                         string[] each_tj = tj[n].Split('=');
-                        if (each_tj.Length >= 1)
+                        if (each_tj.Length > 1)
                         {
                             if (each_tj[1].Trim().Length >= 1)
                             {
@@ -184,7 +184,7 @@ namespace CalroTra
                     for (int n = 1; n < tj.Length; n++)
                     {
                         string[] each_tj = tj[n].Split('=');
-                        if (each_tj.Length >= 1)
+                        if (each_tj.Length > 1)
                         {
                             if (each_tj[1].Trim().Length >= 1)
                             {
@@ -277,7 +277,7 @@ namespace CalroTra
                     for (int n = 1; n < tj.Length; n++)
                     {
                         string[] each_tj = tj[n].Split('=');
-                        if (each_tj.Length >= 1)
+                        if (each_tj.Length > 1)
                         {
                             if (each_tj[1].Trim().Length >= 1)
                             {
@@ -1860,7 +1860,7 @@ namespace CalroTra
                 for (int n = 1; n < tj.Length; n++)
                 {
                     string[] each_tj = tj[n].Split('=');
-                    if (each_tj.Length >= 1)
+                    if (each_tj.Length > 1)
                     {
                         if (each_tj[1].Trim().Length >= 1)
                         {
@@ -2009,7 +2009,7 @@ namespace CalroTra
                 for (int n = 1; n < tj.Length; n++)
                 {
                     string[] each_tj = tj[n].Split('=');
-                    if (each_tj.Length >= 1)
+                    if (each_tj.Length > 1)
                     {
                         if (each_tj[1].Trim().Length >= 1)
                         {

@@ -66,7 +66,7 @@ namespace CalroTra
                     for (int i = 1; i < splitdefaultwhere.Length; i++)
                     {
                         string[] onewhere = splitdefaultwhere[i].Split('=');
-                        if (onewhere.Length >= 1 && onewhere[1].Trim().Length >= 1 && onewhere[0] != "word")
+                        if (onewhere.Length > 1 && onewhere[1].Trim().Length >= 1 && onewhere[0] != "word")
                         {
                             if (onewhere[0].Trim() == "isYj")
                             {
@@ -1577,7 +1577,7 @@ namespace CalroTra
                     for (int i = 1; i < splitdefaultwhere.Length; i++)
                     {
                         string[] onewhere = splitdefaultwhere[i].Split('=');
-                        if (onewhere.Length >= 1 && onewhere[1].Trim().Length >= 1 && onewhere[0] != "word")
+                        if (onewhere.Length > 1 && onewhere[1].Trim().Length >= 1 && onewhere[0] != "word")
                         {
                             if (onewhere[1].Trim() != "" && IsFieldName(onewhere[0].Trim()))
                                 where = $"{where} and {onewhere[0].Trim()} like '%{SqlText(onewhere[1])}%'";
@@ -1819,7 +1819,7 @@ namespace CalroTra
                 for (int i = 1; i < splitdefaultwhere.Length; i++)
                 {
                     string[] onewhere = splitdefaultwhere[i].Split('=');
-                    if (onewhere.Length >= 1 && onewhere[1].Trim().Length >= 1 && onewhere[0] != "word")
+                    if (onewhere.Length > 1 && onewhere[1].Trim().Length >= 1 && onewhere[0] != "word")
                     {
                         if (onewhere[0].Trim() == "commonBH")
                         {
@@ -1960,7 +1960,7 @@ namespace CalroTra
                 for (int i = 1; i < splitdefaultwhere.Length; i++)
                 {
                     string[] onewhere = splitdefaultwhere[i].Split('=');
-                    if (onewhere.Length >= 1 && onewhere[1].Trim().Length >= 1 && onewhere[0] != "word")
+                    if (onewhere.Length > 1 && onewhere[1].Trim().Length >= 1 && onewhere[0] != "word")
                     {
                         if (onewhere[0].Trim() == "isYJ")
                         {
