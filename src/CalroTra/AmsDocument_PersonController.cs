@@ -2029,7 +2029,7 @@ namespace CalroTra
                 try
                 {
                     row.BeginEdit();
-                    if (row["状态"].ToString().Equals("") && (type == "wj" || type == "yjdwj"))
+                    if (row["状态"].ToString().Equals("") && (type == "prowj" || type == "yjdwj"))
                         row["状态"] = "待提交";
                     row.EndEdit();
                 }
