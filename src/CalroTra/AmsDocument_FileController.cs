@@ -1765,7 +1765,9 @@ namespace CalroTra
             {
                 count = EMPTY_PRO;
             }
-            if (isRepeat == 0)
+            //移交中、已移交的案卷文件还在原项目下时，保留原项目
+            if (isRepeat == 0 && dbIsNull(DBUtility.SQLCommon.GetDataInfo("AMS_Document_AJ", "xmguid", dr["guid"].ToString(), ""))
+                && dbIsNull(DBUtility.SQLCommon.GetDataInfo("AMS_Document_WJ", "xmguid", dr["guid"].ToString(), "")))
             {
                 DBUtility.SQLCommon.DelDataInfo("AMS_Document_XM", "id", dr["id"].ToString());
             }

@@ -142,6 +142,12 @@ namespace EvraroWeb.Tests
             Assert.Equal("MG-3", Row("select 项目号 from AMS_Document_XM where guid='" + other["guid"] + "'")[0]);
             Assert.Equal("MG-1", Row("select 项目号 from AMS_Document_XM where guid='" + kg + "'")[0]);
             Assert.Equal("合并项目失败", Post("zhangsan", A + "SaveProInfo?xmid=" + keep["ID"], "data", "guid=" + kg + "&xmh=MG-0&xmmc=x&jd=施工", "type", "merge"));
+            // 原项目下的文件在移交中：原项目保留
+            DataRow busy = Pro("zhangsan", "MG-4");
+            Wj("zhangsan", busy["guid"].ToString(), "MG-C");
+            DBUtility.SQLCommon.ExecuteSQL("update AMS_Document_WJ set 状态='移交中' where 文件编号='MG-C'");
+            Assert.Equal("OK", Post("zhangsan", A + "SaveProInfo?xmid=" + keep["ID"], "data", "guid=" + kg + "&xmh=MG-4&xmmc=x&jd=施工", "type", "merge"));
+            Assert.Equal(1, Rows("select * from AMS_Document_XM where guid='" + busy["guid"] + "'").Rows.Count);
         }
 
         [Fact]
