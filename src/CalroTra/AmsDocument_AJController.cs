@@ -1850,7 +1850,7 @@ namespace CalroTra
             string xmSql = "select distinct(guid) from " + tableName;
             string xmDelSql = "select distinct(guid) from " + tableName + "_Del";
 
-            string satewhere = " where 1=1 ";
+            string guidWhere = " where 1=1 ";
 
             #region 处理条件区
             string defaultwhere = F("defaultwhere");
@@ -1870,19 +1870,19 @@ namespace CalroTra
                                 {
                                     if (type == "pro")
                                     {
-                                        satewhere += " and 项目号 like '%" + SqlValue(each_tj[1]) + "%'";
+                                        guidWhere += " and 项目号 like '%" + SqlValue(each_tj[1]) + "%'";
                                     }
                                     else if (type == "aj" || type == "yjdaj")
                                     {
-                                        satewhere += " and 案卷号 like '%" + SqlValue(each_tj[1]) + "%'";
+                                        guidWhere += " and 案卷号 like '%" + SqlValue(each_tj[1]) + "%'";
                                     }
                                     else if (type == "prowj" || type == "ajwj" || type == "yjdwj")
                                     {
-                                        satewhere += " and 文件编号 like '%" + SqlValue(each_tj[1]) + "%'";
+                                        guidWhere += " and 文件编号 like '%" + SqlValue(each_tj[1]) + "%'";
                                     }
                                     else if (type == "yjd")
                                     {
-                                        satewhere += " and 移交单编号 like '%" + SqlValue(each_tj[1]) + "%'";
+                                        guidWhere += " and 移交单编号 like '%" + SqlValue(each_tj[1]) + "%'";
                                     }
                                 }
                                 else if (type == "yjd")
@@ -1901,36 +1901,36 @@ namespace CalroTra
             }
             else if (type == "aj")
             {
-                satewhere += " and xmguid = '" + SqlValue(xmguid) + "'";//这两行因为新添加的时候guid是新生成的  不用加上guid
+                guidWhere += " and xmguid = '" + SqlValue(xmguid) + "'";//这两行因为新添加的时候guid是新生成的  不用加上guid
                 if (ajguid != "") sqlwhere += " and 备注 = '" + SqlValue(ajguid) + "'";
             }
             else if (type == "prowj")
             {
-                satewhere += " and xmguid = '" + SqlValue(xmguid) + "' and ISNULL(ajguid,'')=''";//这两行因为新添加的时候guid是新生成的  不用加上guid
+                guidWhere += " and xmguid = '" + SqlValue(xmguid) + "' and ISNULL(ajguid,'')=''";//这两行因为新添加的时候guid是新生成的  不用加上guid
                 if (wjguid != "") sqlwhere = oldsqlwhere + " and 备注 like '%" + SqlValue(wjguid) + "%'";
             }
             else if (type == "ajwj")
             {
-                satewhere += " and xmguid = '" + SqlValue(xmguid) + "' and ajguid='" + SqlValue(ajguid) + "'";//这两行因为新添加的时候guid是新生成的  不用加上guid
+                guidWhere += " and xmguid = '" + SqlValue(xmguid) + "' and ajguid='" + SqlValue(ajguid) + "'";//这两行因为新添加的时候guid是新生成的  不用加上guid
                 if (wjguid != "") sqlwhere = oldsqlwhere + " and 备注 like '%" + SqlValue(wjguid) + "%'";
             }
             else if (type == "yjd")
             {
-                satewhere += " and xmguid = '" + SqlValue(xmguid) + "'";
+                guidWhere += " and xmguid = '" + SqlValue(xmguid) + "'";
                 if (yjdguid != "") sqlwhere += " and 备注 = '" + SqlValue(yjdguid) + "'";
             }
             else if (type == "yjdaj")
             {
-                satewhere += " and xmguid = '" + SqlValue(xmguid) + "' and 移交单编号='" + SqlValue(yjdbh) + "'";
+                guidWhere += " and xmguid = '" + SqlValue(xmguid) + "' and 移交单编号='" + SqlValue(yjdbh) + "'";
                 if (ajguid != "") sqlwhere += " and 备注 = '" + SqlValue(ajguid) + "'";
             }
             else if (type == "yjdwj")
             {
-                satewhere += " and xmguid = '" + SqlValue(xmguid) + "' and 移交单编号='" + SqlValue(yjdbh) + "'";
+                guidWhere += " and xmguid = '" + SqlValue(xmguid) + "' and 移交单编号='" + SqlValue(yjdbh) + "'";
                 if (wjguid != "") sqlwhere = oldsqlwhere + " and 备注 like '%" + SqlValue(wjguid) + "%'";
             }
 
-            if (yjdguid == "" || type != "yjd") sqlwhere += " and (备注 in (" + xmSql + satewhere + ") or 备注 in (" + xmDelSql + satewhere + "))";
+            if (yjdguid == "" || type != "yjd") sqlwhere += " and (备注 in (" + xmSql + guidWhere + ") or 备注 in (" + xmDelSql + guidWhere + "))";
             #endregion 处理条件区
             ds = SQLCommon.GetPageData(table, idname, orderby, "*", l, s, sqlwhere, out result, splist.ToArray());
             if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
