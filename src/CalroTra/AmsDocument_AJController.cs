@@ -832,11 +832,11 @@ namespace CalroTra
         private string BeforeMergePro_WJ(string guid, string rowguid)
         {
             //先查询两者共有的文件
-            string repeatAJSql = " select * from ams_document_wj where xmguid='" + SqlValue(rowguid) + "' and 文件编号 in(select 文件编号 from ams_document_wj where  xmguid='" + SqlValue(guid) + "')";
-            DataSet repeatAJSqlRe = SQLCommon.DataSetSQL(repeatAJSql);
-            if (dbIsNull(repeatAJSqlRe)) return "";
+            string repeatWJSql = " select * from ams_document_wj where xmguid='" + SqlValue(rowguid) + "' and 文件编号 in(select 文件编号 from ams_document_wj where  xmguid='" + SqlValue(guid) + "')";
+            DataSet repeatWJSqlRe = SQLCommon.DataSetSQL(repeatWJSql);
+            if (dbIsNull(repeatWJSqlRe)) return "";
             string indexIds = "";
-            foreach (DataRow dr in repeatAJSqlRe.Tables[0].Rows)
+            foreach (DataRow dr in repeatWJSqlRe.Tables[0].Rows)
             {
                 indexIds += ",'" + dr["ID"] + "'";
             }
