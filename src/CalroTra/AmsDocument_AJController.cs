@@ -3222,9 +3222,9 @@ namespace CalroTra
                 {
                     foreach (DataRow dr in oldwjds.Tables[0].Rows)
                     {
-                        string wjguid = dr["ID"].ToString();
+                        string wjid = dr["ID"].ToString();
 
-                        string wjsql = "update AMS_Document_WJ set 移交单编号 = '" + SqlValue(yjdbh) + "',移交时间=getdate(),移交人='" + um.UserName + "',状态='待提交',添加类型='案卷添加' where ID = '" + SqlValue(wjguid) + "'";
+                        string wjsql = "update AMS_Document_WJ set 移交单编号 = '" + SqlValue(yjdbh) + "',移交时间=getdate(),移交人='" + um.UserName + "',状态='待提交',添加类型='案卷添加' where ID = '" + SqlValue(wjid) + "'";
                         SQLCommon.ExecuteSQL(wjsql);
                     }
                 }
