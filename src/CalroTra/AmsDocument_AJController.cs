@@ -57,8 +57,7 @@ namespace CalroTra
             result["um_erDepartment"] = um.二级部门名称;
             result["um_userName"] = um.UserName;
 
-            string output = Test.JSON.Encode(result);
-            return output;
+            return Test.JSON.Encode(result);
         }
 
         /// <summary>
@@ -362,8 +361,7 @@ namespace CalroTra
 
             Hashtable ret = new Hashtable();
             ret["data"] = list;
-            string output = Test.JSON.Encode(ret);
-            return output;
+            return Test.JSON.Encode(ret);
         }
 
         public string getSearchPeople()
@@ -1330,8 +1328,7 @@ namespace CalroTra
 
             Hashtable ret = new Hashtable();
             ret["data"] = list;
-            string output = Test.JSON.Encode(ret);
-            return output;
+            return Test.JSON.Encode(ret);
         }
 
         private DataRow GetNewRow(DataTable dt, string name, string value)
@@ -3066,8 +3063,7 @@ namespace CalroTra
             string where = " where XMguid='" + SqlValue(XMguid) + "' and 移交单编号='" + SqlValue(yjdbh) + "'";
             string ajUpdataSql = "update AMS_Document_YJ set 文件数=(select COUNT(*) from AMS_Document_WJ " + where + " and ISNULL(ajguid,'')=''),案卷数=(select COUNT(*) from AMS_Document_AJ " + where + ") " + where;
 
-            long ajFleSum = SQLCommon.ExecuteSQL(ajUpdataSql);
-            return ajFleSum;
+            return SQLCommon.ExecuteSQL(ajUpdataSql);
         }
         protected long updateYJDCounts(string XMguid)
         {
@@ -3097,8 +3093,7 @@ namespace CalroTra
             string where = " where XMguid='" + SqlValue(XMguid) + "' and 移交单编号='" + SqlValue(yjdbh) + "'";
             string ajUpdataSql = "update AMS_Document_YJ set 文件数=(select COUNT(*) from AMS_Document_WJ " + where + " and ISNULL(ajguid,'')=''),案卷数=(select COUNT(*) from AMS_Document_AJ " + where + ") " + where;
 
-            long ajFleSum = SQLCommon.ExecuteSQL(ajUpdataSql);
-            return ajFleSum;
+            return SQLCommon.ExecuteSQL(ajUpdataSql);
         }
 
         protected long updateAJCounts(string XMguid, string yjdbh)//这里只会加载已提交之前的 未提交的删除之后不修改其状态  在此添加条件
