@@ -315,10 +315,10 @@ namespace CalroTra
 
 
             string sql = "select * from AMS_Document_WJ where xmguid = '" + SqlEscape(xmguid) + "'";
-            DataSet ds110 = DBUtility.SQLCommon.ExecDataSetSQLScript(sql);
-            if (dbIsNotNull(ds110) && ds110.Tables[0].Rows.Count > 0)
+            DataSet dsWJ = DBUtility.SQLCommon.ExecDataSetSQLScript(sql);
+            if (dbIsNotNull(dsWJ) && dsWJ.Tables[0].Rows.Count > 0)
             {
-                return msg(false, "请先删除项目【" + ds110.Tables[0].Rows[0]["项目号"] + "】下的文件信息！");
+                return msg(false, "请先删除项目【" + dsWJ.Tables[0].Rows[0]["项目号"] + "】下的文件信息！");
             }
             return msg(true, "");
         }
@@ -369,17 +369,17 @@ namespace CalroTra
             string sql = "select * from AMS_Document_YJ where ID = '" + SqlEscape(id) + "'";
             if (xmguid != "")
                 sql += " and xmguid = '" + SqlEscape(xmguid) + "'";
-            DataSet ds111 = DBUtility.SQLCommon.DataSetSQL(sql);
-            if (dbIsNull(ds111))
+            DataSet dsYJ = DBUtility.SQLCommon.DataSetSQL(sql);
+            if (dbIsNull(dsYJ))
             {
                 return msg(false, "数据有误,请刷新后重试!");
             }
             else
             {
-                string yjdbh = ds111.Tables[0].Rows[0]["移交单编号"].ToString();
-                string state = ds111.Tables[0].Rows[0]["状态"].ToString();
-                string xmh = ds111.Tables[0].Rows[0]["项目号"].ToString();
-                string rowguid = ds111.Tables[0].Rows[0]["guid"].ToString();
+                string yjdbh = dsYJ.Tables[0].Rows[0]["移交单编号"].ToString();
+                string state = dsYJ.Tables[0].Rows[0]["状态"].ToString();
+                string xmh = dsYJ.Tables[0].Rows[0]["项目号"].ToString();
+                string rowguid = dsYJ.Tables[0].Rows[0]["guid"].ToString();
                 if (!state.Equals("") && state != "待提交")
                 {
                     return msg(false, "移交单状态为【" + state + "】,不允许删除");
@@ -387,8 +387,8 @@ namespace CalroTra
                 else
                 {
                     string tempSql = "select * from AMS_Document_WJ where 移交单编号 = '" + SqlEscape(yjdbh) + "' and xmguid='" + SqlEscape(xmguid) + "'";
-                    DataSet ds112 = DBUtility.SQLCommon.ExecDataSetSQLScript(tempSql);
-                    if (ds112 != null && ds112.Tables[0].Rows.Count > 0)
+                    DataSet dsWJ = DBUtility.SQLCommon.ExecDataSetSQLScript(tempSql);
+                    if (dsWJ != null && dsWJ.Tables[0].Rows.Count > 0)
                     {
                         return msg(false, "移交单下已经添加了文件,不允许删除");
                     }
@@ -541,19 +541,19 @@ namespace CalroTra
         {
             string id = F("id");
             string rq = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            string sql111 = "select * from AMS_Document_YJ where ID = '" + SqlEscape(id) + "'";
-            DataSet ds111 = DBUtility.SQLCommon.ExecDataSetSQLScript(sql111);
-            if (dbIsNull(ds111))
+            string sqlYJ = "select * from AMS_Document_YJ where ID = '" + SqlEscape(id) + "'";
+            DataSet dsYJ = DBUtility.SQLCommon.ExecDataSetSQLScript(sqlYJ);
+            if (dbIsNull(dsYJ))
             {
                 return msg(false, "参数错误");
             }
             else
             {
-                string yjdbh = ds111.Tables[0].Rows[0]["移交单编号"].ToString();
-                string xmguid = ds111.Tables[0].Rows[0]["xmguid"].ToString();
-                string state = ds111.Tables[0].Rows[0]["状态"].ToString();
-                string yjd_xmh = ds111.Tables[0].Rows[0]["项目号"].ToString();
-                string yjd_rowguid = ds111.Tables[0].Rows[0]["guid"].ToString();
+                string yjdbh = dsYJ.Tables[0].Rows[0]["移交单编号"].ToString();
+                string xmguid = dsYJ.Tables[0].Rows[0]["xmguid"].ToString();
+                string state = dsYJ.Tables[0].Rows[0]["状态"].ToString();
+                string yjd_xmh = dsYJ.Tables[0].Rows[0]["项目号"].ToString();
+                string yjd_rowguid = dsYJ.Tables[0].Rows[0]["guid"].ToString();
                 if (string.IsNullOrEmpty(state)) state = "待提交";
                 if (state != "移交中")
                 {
@@ -562,13 +562,13 @@ namespace CalroTra
                 else
                 {
                     //检查移交单下文件的状态
-                    string sql112 = "select * from AMS_Document_WJ where 移交单编号 = '" + SqlEscape(yjdbh) + "' and xmguid='" + SqlEscape(xmguid) + "'";
-                    DataSet ds112 = DBUtility.SQLCommon.DataSetSQL(sql112);
-                    if (dbIsNull(ds112))
+                    string sqlWJ = "select * from AMS_Document_WJ where 移交单编号 = '" + SqlEscape(yjdbh) + "' and xmguid='" + SqlEscape(xmguid) + "'";
+                    DataSet dsWJ = DBUtility.SQLCommon.DataSetSQL(sqlWJ);
+                    if (dbIsNull(dsWJ))
                     {
                         return msg(false, "移交单下没有添加文件,不允许提交");
                     }
-                    foreach (DataRow dr in ds112.Tables[0].Rows)
+                    foreach (DataRow dr in dsWJ.Tables[0].Rows)
                     {
                         string temp = dr["状态"].ToString();
                         if (string.IsNullOrEmpty(temp))
@@ -582,8 +582,8 @@ namespace CalroTra
                     int count = DBUtility.SQLCommon.ExecuteSQL(tempSql);
                     if (count > 0)
                     {
-                        string tempSql113 = "update AMS_Document_WJ set 状态 = '待提交',移交人= null ,移交时间 = null where xmguid = '" + SqlEscape(xmguid) + "' and 移交单编号='" + SqlEscape(yjdbh) + "'";
-                        int count113 = DBUtility.SQLCommon.ExecuteSQL(tempSql113);
+                        string tempSqlWJ = "update AMS_Document_WJ set 状态 = '待提交',移交人= null ,移交时间 = null where xmguid = '" + SqlEscape(xmguid) + "' and 移交单编号='" + SqlEscape(yjdbh) + "'";
+                        int countWJ = DBUtility.SQLCommon.ExecuteSQL(tempSqlWJ);
                         //更新文件表
                         DBUtility.SQLCommon.DelDataInfoS("AMS_Document_Received_WJ", "and", new string[] { "xmguid", "移交单编号", "状态" }, new string[] { xmguid, yjdbh, "移交中" });
                         base.InsertLog(um, IP, "档案二级-文件移交-撤回移交单", "撤回成功,移交单编号:[" + yjdbh + "],项目号:[" + yjd_xmh + "]", yjd_rowguid);
@@ -621,13 +621,13 @@ namespace CalroTra
                 else
                 {
                     //检查待移交文件是否为0
-                    string sql112 = "select * from AMS_Document_WJ where 移交单编号 = '" + SqlEscape(yjdbh) + "' and 二级部门代码='" + um.二级部门代码 + "'";
-                    DataSet ds112 = DBUtility.SQLCommon.DataSetSQL(sql112);
-                    if (dbIsNull(ds112))
+                    string sqlWJ = "select * from AMS_Document_WJ where 移交单编号 = '" + SqlEscape(yjdbh) + "' and 二级部门代码='" + um.二级部门代码 + "'";
+                    DataSet dsWJ = DBUtility.SQLCommon.DataSetSQL(sqlWJ);
+                    if (dbIsNull(dsWJ))
                     {
                         return msg(false, "移交单下没有添加文件,不允许提交");
                     }
-                    foreach (DataRow dr in ds112.Tables[0].Rows)
+                    foreach (DataRow dr in dsWJ.Tables[0].Rows)
                     {
                         dr.BeginEdit();
                         dr["状态"] = "移交中";
@@ -638,13 +638,13 @@ namespace CalroTra
                         dr["驳回原因"] = DBNull.Value;
                         dr.EndEdit();
                     }
-                    DBUtility.SQLCommon.UpdateDataInfo(ds112, "AMS_Document_WJ", "ID");
+                    DBUtility.SQLCommon.UpdateDataInfo(dsWJ, "AMS_Document_WJ", "ID");
                     string tempSql = "update AMS_Document_YJ set 状态 = '移交中',移交人='" + um.UserName + "',移交时间 = '" + rq + "' where ID = '" + SqlEscape(id) + "'";
                     int count = DBUtility.SQLCommon.ExecuteSQL(tempSql);
                     if (count > 0)
                     {
                         //更新文件表
-                        DBUtility.SQLCommon.AddDataBaseInfo("AMS_Document_Received_WJ", ds112.Tables[0], "", "");
+                        DBUtility.SQLCommon.AddDataBaseInfo("AMS_Document_Received_WJ", dsWJ.Tables[0], "", "");
                         base.InsertLog(um, IP, "档案二级-文件移交-提交移交单", "提交成功,移交单编号:[" + yjdbh + "],项目号:[" + yjd_xmh + "]", yjd_rowguid);
                         return msg(true, "");
                     }
@@ -1023,8 +1023,8 @@ namespace CalroTra
                 DataRow drAJ = null;
                 if (!string.IsNullOrEmpty(ajid))
                 {
-                    string sql112 = "select * from AMS_Document_AJ where guid = '" + SqlEscape(ajid) + "'";
-                    DataSet dsAJ = DBUtility.SQLCommon.ExecDataSetSQLScript(sql112);
+                    string sqlAJ = "select * from AMS_Document_AJ where guid = '" + SqlEscape(ajid) + "'";
+                    DataSet dsAJ = DBUtility.SQLCommon.ExecDataSetSQLScript(sqlAJ);
                     if (dsAJ == null || dsAJ.Tables[0].Rows.Count == 0)
                     {
                         return msg(false, "参数错误,未找到案卷信息");
