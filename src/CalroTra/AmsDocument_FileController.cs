@@ -819,7 +819,7 @@ namespace CalroTra
                     string wjmc = dr["文件名称"].ToString();
                     string xmh = dr["项目号"].ToString();
                     string rowguid = dr["guid"].ToString();
-                    string wjguid = dr["id"].ToString();
+                    string wjid = dr["id"].ToString();
                     //验证项目
                     if (xmguid_t != xmguid)
                     {
@@ -829,7 +829,7 @@ namespace CalroTra
                     {
                         return msg(false, "该文件已经被添加到移交单【" + yjdbh_t + "】中");
                     }
-                    string tempSql = "update AMS_Document_WJ set AJguid='',案卷号='',移交单编号 = '" + SqlEscape(yjdbh) + "',移交时间='" + (DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")) + "',移交人='" + um.UserName + "',状态='待提交',添加类型='" + SqlEscape(lx) + "' where ID = '" + SqlEscape(wjguid) + "' and 二级部门代码='" + um.二级部门代码 + "'";
+                    string tempSql = "update AMS_Document_WJ set AJguid='',案卷号='',移交单编号 = '" + SqlEscape(yjdbh) + "',移交时间='" + (DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")) + "',移交人='" + um.UserName + "',状态='待提交',添加类型='" + SqlEscape(lx) + "' where ID = '" + SqlEscape(wjid) + "' and 二级部门代码='" + um.二级部门代码 + "'";
                     int count = DBUtility.SQLCommon.ExecuteSQL(tempSql);
                     if (count > 0)
                     {
