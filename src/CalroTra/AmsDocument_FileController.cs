@@ -1750,16 +1750,16 @@ namespace CalroTra
             count += DBUtility.SQLCommon.GetRecordCount("AMS_Document_YJ", tempisYJDW);
             if (count != 0)
             {
-                string ajh = BeforeMergePro_AJ(guid, dr["guid"].ToString());
-                string wjbh = BeforeMergePro_WJ(guid, dr["guid"].ToString());
-                string sqlAJ = "update AMS_Document_AJ set xmguid='" + SqlEscape(guid) + "',项目名称='" + SqlEscape(dr["项目名称"]?.ToString()) + "',二级部门名称='" + SqlEscape(dr["二级部门名称"]?.ToString()) + "' where xmguid='" + SqlEscape(dr["guid"]?.ToString()) + "' and (状态 is null or 状态='待提交' or 状态='驳回') " + ajh;
-                string sqlWJ = "update AMS_Document_WJ set xmguid='" + SqlEscape(guid) + "',项目名称='" + SqlEscape(dr["项目名称"]?.ToString()) + "',二级部门名称='" + SqlEscape(dr["二级部门名称"]?.ToString()) + "' where xmguid='" + SqlEscape(dr["guid"]?.ToString()) + "' and (状态 is null or 状态='待提交' or 状态='驳回') " + wjbh;
+                string repeatAJWhere = BeforeMergePro_AJ(guid, dr["guid"].ToString());
+                string repeatWJWhere = BeforeMergePro_WJ(guid, dr["guid"].ToString());
+                string sqlAJ = "update AMS_Document_AJ set xmguid='" + SqlEscape(guid) + "',项目名称='" + SqlEscape(dr["项目名称"]?.ToString()) + "',二级部门名称='" + SqlEscape(dr["二级部门名称"]?.ToString()) + "' where xmguid='" + SqlEscape(dr["guid"]?.ToString()) + "' and (状态 is null or 状态='待提交' or 状态='驳回') " + repeatAJWhere;
+                string sqlWJ = "update AMS_Document_WJ set xmguid='" + SqlEscape(guid) + "',项目名称='" + SqlEscape(dr["项目名称"]?.ToString()) + "',二级部门名称='" + SqlEscape(dr["二级部门名称"]?.ToString()) + "' where xmguid='" + SqlEscape(dr["guid"]?.ToString()) + "' and (状态 is null or 状态='待提交' or 状态='驳回') " + repeatWJWhere;
                 string sqlYJ = "update AMS_Document_YJ set xmguid='" + SqlEscape(guid) + "',项目名称='" + SqlEscape(dr["项目名称"]?.ToString()) + "',二级部门名称='" + SqlEscape(dr["二级部门名称"]?.ToString()) + "' where xmguid='" + SqlEscape(dr["guid"]?.ToString()) + "' and (状态 is null or 状态='待提交' or 状态='驳回') ";
                 int value = DBUtility.SQLCommon.ExecuteSQL(sqlAJ);
                 value += DBUtility.SQLCommon.ExecuteSQL(sqlWJ);
                 value += DBUtility.SQLCommon.ExecuteSQL(sqlYJ);
-                if (wjbh != "") isRepeat = REPEAT_WJ;
-                if (ajh != "") isRepeat = REPEAT_AJ;
+                if (repeatWJWhere != "") isRepeat = REPEAT_WJ;
+                if (repeatAJWhere != "") isRepeat = REPEAT_AJ;
             }
             else
             {
