@@ -292,8 +292,7 @@ namespace CalroTra
             }
             Hashtable hJson = new Hashtable();
             hJson["data"] = arrList;
-            string json = Test.JSON.Encode(hJson);
-            return json;
+            return Test.JSON.Encode(hJson);
         }
         //获取当前单位类型
         [HttpPost]
@@ -304,8 +303,7 @@ namespace CalroTra
             ht["um_erDepartment"] = um.二级部门名称;
             ht["um_userName"] = um.UserName;
 
-            string strJSON = Test.JSON.Encode(ht);
-            return strJSON;
+            return Test.JSON.Encode(ht);
         }
         //删除前检查-检查
         [HttpPost]
@@ -1145,8 +1143,7 @@ namespace CalroTra
             string openTab = "false";
 
             string strbt = "reshbtdis:false,reshbttxt:'刷新',newworkbtdis:true,newworkbttxt:''";
-            string strret = "{success:true,btinfo:{" + strbt + "},sys:{openTab:" + openTab + "},info:{url:'/AmsDocument_File/Getml_Log?type=" + type + "&guid=" + qrystr + "',pagesize:" + pagesize + ",colname:" + colname + "}}";
-            return strret;
+            return "{success:true,btinfo:{" + strbt + "},sys:{openTab:" + openTab + "},info:{url:'/AmsDocument_File/Getml_Log?type=" + type + "&guid=" + qrystr + "',pagesize:" + pagesize + ",colname:" + colname + "}}";
         }
         [HttpPost]
         public string Getinfo_SeeDel()
@@ -1169,8 +1166,7 @@ namespace CalroTra
             int pagesize = base.getPageSize(this.Request.Path, 0);
             string openTab = "false";
             string strbt = "reshbtdis:false,reshbttxt:'刷新',newworkbtdis:true,newworkbttxt:''";
-            string strret = "{success:true,btinfo:{" + strbt + "},sys:{openTab:" + openTab + "},info:{url:'/AmsDocument_File/Getml_SeeDel?type=" + type + "&guid=" + qrystr + "',pagesize:" + pagesize + ",colname:" + colname + "}}";
-            return strret;
+            return "{success:true,btinfo:{" + strbt + "},sys:{openTab:" + openTab + "},info:{url:'/AmsDocument_File/Getml_SeeDel?type=" + type + "&guid=" + qrystr + "',pagesize:" + pagesize + ",colname:" + colname + "}}";
         }
         [HttpPost]
         public string Getml_Log()
@@ -1652,9 +1648,7 @@ namespace CalroTra
                 string firstdeprootid = deprootid.Substring(0, 3);
                 string seconddeprootid = deprootid.Substring(3, 3);
                 string thirddeprootid = deprootid.Substring(6);
-                string path = DBUtility.GetSetting.DiskRoot + "\\扫描文件\\" + dalx + "\\" + firstdeprootid + "\\" + seconddeprootid + "\\" + thirddeprootid + x;
-
-                return path;
+                return DBUtility.GetSetting.DiskRoot + "\\扫描文件\\" + dalx + "\\" + firstdeprootid + "\\" + seconddeprootid + "\\" + thirddeprootid + x;
             }
             catch
             {
@@ -1849,8 +1843,7 @@ namespace CalroTra
             string tempWhere = " where XMguid='" + SqlEscape(XMguid) + "' and 移交单编号='" + SqlEscape(yjdbh) + "'";
             string sqlcyj = "update AMS_Document_YJ set 文件数=(select COUNT(*) from AMS_Document_WJ " + tempWhere + " and ISNULL(ajguid,'')='')," +
                 "案卷数=(select COUNT(*) from AMS_Document_AJ " + tempWhere + ") " + tempWhere;
-            long count = DBUtility.SQLCommon.ExecuteSQL(sqlcyj);
-            return count;
+            return DBUtility.SQLCommon.ExecuteSQL(sqlcyj);
         }
         /// <summary>
         /// 更新统计单位进度的数量统计(案卷数，文件数) 
@@ -1889,8 +1882,7 @@ namespace CalroTra
             string tempWhere = " where XMguid='" + SqlEscape(XMguid) + "' and 移交单编号='" + SqlEscape(yjdbh) + "'";
             string sqlcyj = "update AMS_Document_YJ set 文件数=(select COUNT(*) from AMS_Document_WJ " + tempWhere + " and ISNULL(ajguid,'')='')," +
                 "案卷数=(select COUNT(*) from AMS_Document_AJ " + tempWhere + ") " + tempWhere;
-            long count = DBUtility.SQLCommon.ExecuteSQL(sqlcyj);
-            return count;
+            return DBUtility.SQLCommon.ExecuteSQL(sqlcyj);
         }
         /// <summary>
         /// 更新统计单位进度的数量统计(案卷数，文件数) 
@@ -1922,8 +1914,7 @@ namespace CalroTra
             string tempWhere = " where AJguid='" + SqlEscape(AJguid) + "' ";
             string sqlca = "update AMS_Document_AJ set 总页数=(select sum(页数) from AMS_Document_WJ " + tempWhere + "),文件数=(select COUNT(*) from AMS_Document_WJ " + tempWhere + ") " +
                 tempWhere + " and (状态 is null or 状态='待提交' or 状态='驳回')";
-            long count = DBUtility.SQLCommon.ExecuteSQL(sqlca);
-            return count;
+            return DBUtility.SQLCommon.ExecuteSQL(sqlca);
         }
         #endregion
         #region 日志页面所用查询
