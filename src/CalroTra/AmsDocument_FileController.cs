@@ -292,8 +292,7 @@ namespace CalroTra
             }
             Hashtable hJson = new Hashtable();
             hJson["data"] = arrList;
-            string json = Test.JSON.Encode(hJson);
-            return json;
+            return Test.JSON.Encode(hJson);
         }
         //获取当前单位类型
         [HttpPost]
@@ -304,8 +303,7 @@ namespace CalroTra
             ht["um_erDepartment"] = um.二级部门名称;
             ht["um_userName"] = um.UserName;
 
-            string strJSON = Test.JSON.Encode(ht);
-            return strJSON;
+            return Test.JSON.Encode(ht);
         }
         //删除前检查-检查
         [HttpPost]
@@ -315,10 +313,10 @@ namespace CalroTra
 
 
             string sql = "select * from AMS_Document_WJ where xmguid = '" + SqlEscape(xmguid) + "'";
-            DataSet ds110 = DBUtility.SQLCommon.ExecDataSetSQLScript(sql);
-            if (dbIsNotNull(ds110) && ds110.Tables[0].Rows.Count > 0)
+            DataSet dsWJ = DBUtility.SQLCommon.ExecDataSetSQLScript(sql);
+            if (dbIsNotNull(dsWJ) && dsWJ.Tables[0].Rows.Count > 0)
             {
-                return msg(false, "请先删除项目【" + ds110.Tables[0].Rows[0]["项目号"] + "】下的文件信息！");
+                return msg(false, "请先删除项目【" + dsWJ.Tables[0].Rows[0]["项目号"] + "】下的文件信息！");
             }
             return msg(true, "");
         }
@@ -369,17 +367,17 @@ namespace CalroTra
             string sql = "select * from AMS_Document_YJ where ID = '" + SqlEscape(id) + "'";
             if (xmguid != "")
                 sql += " and xmguid = '" + SqlEscape(xmguid) + "'";
-            DataSet ds111 = DBUtility.SQLCommon.DataSetSQL(sql);
-            if (dbIsNull(ds111))
+            DataSet dsYJ = DBUtility.SQLCommon.DataSetSQL(sql);
+            if (dbIsNull(dsYJ))
             {
                 return msg(false, "数据有误,请刷新后重试!");
             }
             else
             {
-                string yjdbh = ds111.Tables[0].Rows[0]["移交单编号"].ToString();
-                string state = ds111.Tables[0].Rows[0]["状态"].ToString();
-                string xmh = ds111.Tables[0].Rows[0]["项目号"].ToString();
-                string rowguid = ds111.Tables[0].Rows[0]["guid"].ToString();
+                string yjdbh = dsYJ.Tables[0].Rows[0]["移交单编号"].ToString();
+                string state = dsYJ.Tables[0].Rows[0]["状态"].ToString();
+                string xmh = dsYJ.Tables[0].Rows[0]["项目号"].ToString();
+                string rowguid = dsYJ.Tables[0].Rows[0]["guid"].ToString();
                 if (!state.Equals("") && state != "待提交")
                 {
                     return msg(false, "移交单状态为【" + state + "】,不允许删除");
@@ -387,8 +385,8 @@ namespace CalroTra
                 else
                 {
                     string tempSql = "select * from AMS_Document_WJ where 移交单编号 = '" + SqlEscape(yjdbh) + "' and xmguid='" + SqlEscape(xmguid) + "'";
-                    DataSet ds112 = DBUtility.SQLCommon.ExecDataSetSQLScript(tempSql);
-                    if (ds112 != null && ds112.Tables[0].Rows.Count > 0)
+                    DataSet dsWJ = DBUtility.SQLCommon.ExecDataSetSQLScript(tempSql);
+                    if (dsWJ != null && dsWJ.Tables[0].Rows.Count > 0)
                     {
                         return msg(false, "移交单下已经添加了文件,不允许删除");
                     }
@@ -541,19 +539,19 @@ namespace CalroTra
         {
             string id = F("id");
             string rq = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            string sql111 = "select * from AMS_Document_YJ where ID = '" + SqlEscape(id) + "'";
-            DataSet ds111 = DBUtility.SQLCommon.ExecDataSetSQLScript(sql111);
-            if (dbIsNull(ds111))
+            string sqlYJ = "select * from AMS_Document_YJ where ID = '" + SqlEscape(id) + "'";
+            DataSet dsYJ = DBUtility.SQLCommon.ExecDataSetSQLScript(sqlYJ);
+            if (dbIsNull(dsYJ))
             {
                 return msg(false, "参数错误");
             }
             else
             {
-                string yjdbh = ds111.Tables[0].Rows[0]["移交单编号"].ToString();
-                string xmguid = ds111.Tables[0].Rows[0]["xmguid"].ToString();
-                string state = ds111.Tables[0].Rows[0]["状态"].ToString();
-                string yjd_xmh = ds111.Tables[0].Rows[0]["项目号"].ToString();
-                string yjd_rowguid = ds111.Tables[0].Rows[0]["guid"].ToString();
+                string yjdbh = dsYJ.Tables[0].Rows[0]["移交单编号"].ToString();
+                string xmguid = dsYJ.Tables[0].Rows[0]["xmguid"].ToString();
+                string state = dsYJ.Tables[0].Rows[0]["状态"].ToString();
+                string yjd_xmh = dsYJ.Tables[0].Rows[0]["项目号"].ToString();
+                string yjd_rowguid = dsYJ.Tables[0].Rows[0]["guid"].ToString();
                 if (string.IsNullOrEmpty(state)) state = "待提交";
                 if (state != "移交中")
                 {
@@ -562,13 +560,13 @@ namespace CalroTra
                 else
                 {
                     //检查移交单下文件的状态
-                    string sql112 = "select * from AMS_Document_WJ where 移交单编号 = '" + SqlEscape(yjdbh) + "' and xmguid='" + SqlEscape(xmguid) + "'";
-                    DataSet ds112 = DBUtility.SQLCommon.DataSetSQL(sql112);
-                    if (dbIsNull(ds112))
+                    string sqlWJ = "select * from AMS_Document_WJ where 移交单编号 = '" + SqlEscape(yjdbh) + "' and xmguid='" + SqlEscape(xmguid) + "'";
+                    DataSet dsWJ = DBUtility.SQLCommon.DataSetSQL(sqlWJ);
+                    if (dbIsNull(dsWJ))
                     {
                         return msg(false, "移交单下没有添加文件,不允许提交");
                     }
-                    foreach (DataRow dr in ds112.Tables[0].Rows)
+                    foreach (DataRow dr in dsWJ.Tables[0].Rows)
                     {
                         string temp = dr["状态"].ToString();
                         if (string.IsNullOrEmpty(temp))
@@ -582,8 +580,8 @@ namespace CalroTra
                     int count = DBUtility.SQLCommon.ExecuteSQL(tempSql);
                     if (count > 0)
                     {
-                        string tempSql113 = "update AMS_Document_WJ set 状态 = '待提交',移交人= null ,移交时间 = null where xmguid = '" + SqlEscape(xmguid) + "' and 移交单编号='" + SqlEscape(yjdbh) + "'";
-                        int count113 = DBUtility.SQLCommon.ExecuteSQL(tempSql113);
+                        string tempSqlWJ = "update AMS_Document_WJ set 状态 = '待提交',移交人= null ,移交时间 = null where xmguid = '" + SqlEscape(xmguid) + "' and 移交单编号='" + SqlEscape(yjdbh) + "'";
+                        int countWJ = DBUtility.SQLCommon.ExecuteSQL(tempSqlWJ);
                         //更新文件表
                         DBUtility.SQLCommon.DelDataInfoS("AMS_Document_Received_WJ", "and", new string[] { "xmguid", "移交单编号", "状态" }, new string[] { xmguid, yjdbh, "移交中" });
                         base.InsertLog(um, IP, "档案二级-文件移交-撤回移交单", "撤回成功,移交单编号:[" + yjdbh + "],项目号:[" + yjd_xmh + "]", yjd_rowguid);
@@ -621,13 +619,13 @@ namespace CalroTra
                 else
                 {
                     //检查待移交文件是否为0
-                    string sql112 = "select * from AMS_Document_WJ where 移交单编号 = '" + SqlEscape(yjdbh) + "' and 二级部门代码='" + um.二级部门代码 + "'";
-                    DataSet ds112 = DBUtility.SQLCommon.DataSetSQL(sql112);
-                    if (dbIsNull(ds112))
+                    string sqlWJ = "select * from AMS_Document_WJ where 移交单编号 = '" + SqlEscape(yjdbh) + "' and 二级部门代码='" + um.二级部门代码 + "'";
+                    DataSet dsWJ = DBUtility.SQLCommon.DataSetSQL(sqlWJ);
+                    if (dbIsNull(dsWJ))
                     {
                         return msg(false, "移交单下没有添加文件,不允许提交");
                     }
-                    foreach (DataRow dr in ds112.Tables[0].Rows)
+                    foreach (DataRow dr in dsWJ.Tables[0].Rows)
                     {
                         dr.BeginEdit();
                         dr["状态"] = "移交中";
@@ -638,13 +636,13 @@ namespace CalroTra
                         dr["驳回原因"] = DBNull.Value;
                         dr.EndEdit();
                     }
-                    DBUtility.SQLCommon.UpdateDataInfo(ds112, "AMS_Document_WJ", "ID");
+                    DBUtility.SQLCommon.UpdateDataInfo(dsWJ, "AMS_Document_WJ", "ID");
                     string tempSql = "update AMS_Document_YJ set 状态 = '移交中',移交人='" + um.UserName + "',移交时间 = '" + rq + "' where ID = '" + SqlEscape(id) + "'";
                     int count = DBUtility.SQLCommon.ExecuteSQL(tempSql);
                     if (count > 0)
                     {
                         //更新文件表
-                        DBUtility.SQLCommon.AddDataBaseInfo("AMS_Document_Received_WJ", ds112.Tables[0], "", "");
+                        DBUtility.SQLCommon.AddDataBaseInfo("AMS_Document_Received_WJ", dsWJ.Tables[0], "", "");
                         base.InsertLog(um, IP, "档案二级-文件移交-提交移交单", "提交成功,移交单编号:[" + yjdbh + "],项目号:[" + yjd_xmh + "]", yjd_rowguid);
                         return msg(true, "");
                     }
@@ -819,7 +817,7 @@ namespace CalroTra
                     string wjmc = dr["文件名称"].ToString();
                     string xmh = dr["项目号"].ToString();
                     string rowguid = dr["guid"].ToString();
-                    string wjguid = dr["id"].ToString();
+                    string wjid = dr["id"].ToString();
                     //验证项目
                     if (xmguid_t != xmguid)
                     {
@@ -829,7 +827,7 @@ namespace CalroTra
                     {
                         return msg(false, "该文件已经被添加到移交单【" + yjdbh_t + "】中");
                     }
-                    string tempSql = "update AMS_Document_WJ set AJguid='',案卷号='',移交单编号 = '" + SqlEscape(yjdbh) + "',移交时间='" + (DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")) + "',移交人='" + um.UserName + "',状态='待提交',添加类型='" + SqlEscape(lx) + "' where ID = '" + SqlEscape(wjguid) + "' and 二级部门代码='" + um.二级部门代码 + "'";
+                    string tempSql = "update AMS_Document_WJ set AJguid='',案卷号='',移交单编号 = '" + SqlEscape(yjdbh) + "',移交时间='" + (DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")) + "',移交人='" + um.UserName + "',状态='待提交',添加类型='" + SqlEscape(lx) + "' where ID = '" + SqlEscape(wjid) + "' and 二级部门代码='" + um.二级部门代码 + "'";
                     int count = DBUtility.SQLCommon.ExecuteSQL(tempSql);
                     if (count > 0)
                     {
@@ -1023,8 +1021,8 @@ namespace CalroTra
                 DataRow drAJ = null;
                 if (!string.IsNullOrEmpty(ajid))
                 {
-                    string sql112 = "select * from AMS_Document_AJ where guid = '" + SqlEscape(ajid) + "'";
-                    DataSet dsAJ = DBUtility.SQLCommon.ExecDataSetSQLScript(sql112);
+                    string sqlAJ = "select * from AMS_Document_AJ where guid = '" + SqlEscape(ajid) + "'";
+                    DataSet dsAJ = DBUtility.SQLCommon.ExecDataSetSQLScript(sqlAJ);
                     if (dsAJ == null || dsAJ.Tables[0].Rows.Count == 0)
                     {
                         return msg(false, "参数错误,未找到案卷信息");
@@ -1145,8 +1143,7 @@ namespace CalroTra
             string openTab = "false";
 
             string strbt = "reshbtdis:false,reshbttxt:'刷新',newworkbtdis:true,newworkbttxt:''";
-            string strret = "{success:true,btinfo:{" + strbt + "},sys:{openTab:" + openTab + "},info:{url:'/AmsDocument_File/Getml_Log?type=" + type + "&guid=" + qrystr + "',pagesize:" + pagesize + ",colname:" + colname + "}}";
-            return strret;
+            return "{success:true,btinfo:{" + strbt + "},sys:{openTab:" + openTab + "},info:{url:'/AmsDocument_File/Getml_Log?type=" + type + "&guid=" + qrystr + "',pagesize:" + pagesize + ",colname:" + colname + "}}";
         }
         [HttpPost]
         public string Getinfo_SeeDel()
@@ -1169,8 +1166,7 @@ namespace CalroTra
             int pagesize = base.getPageSize(this.Request.Path, 0);
             string openTab = "false";
             string strbt = "reshbtdis:false,reshbttxt:'刷新',newworkbtdis:true,newworkbttxt:''";
-            string strret = "{success:true,btinfo:{" + strbt + "},sys:{openTab:" + openTab + "},info:{url:'/AmsDocument_File/Getml_SeeDel?type=" + type + "&guid=" + qrystr + "',pagesize:" + pagesize + ",colname:" + colname + "}}";
-            return strret;
+            return "{success:true,btinfo:{" + strbt + "},sys:{openTab:" + openTab + "},info:{url:'/AmsDocument_File/Getml_SeeDel?type=" + type + "&guid=" + qrystr + "',pagesize:" + pagesize + ",colname:" + colname + "}}";
         }
         [HttpPost]
         public string Getml_Log()
@@ -1652,9 +1648,7 @@ namespace CalroTra
                 string firstdeprootid = deprootid.Substring(0, 3);
                 string seconddeprootid = deprootid.Substring(3, 3);
                 string thirddeprootid = deprootid.Substring(6);
-                string path = DBUtility.GetSetting.DiskRoot + "\\扫描文件\\" + dalx + "\\" + firstdeprootid + "\\" + seconddeprootid + "\\" + thirddeprootid + x;
-
-                return path;
+                return DBUtility.GetSetting.DiskRoot + "\\扫描文件\\" + dalx + "\\" + firstdeprootid + "\\" + seconddeprootid + "\\" + thirddeprootid + x;
             }
             catch
             {
@@ -1750,16 +1744,16 @@ namespace CalroTra
             count += DBUtility.SQLCommon.GetRecordCount("AMS_Document_YJ", tempisYJDW);
             if (count != 0)
             {
-                string ajh = BeforeMergePro_AJ(guid, dr["guid"].ToString());
-                string wjbh = BeforeMergePro_WJ(guid, dr["guid"].ToString());
-                string sqlAJ = "update AMS_Document_AJ set xmguid='" + SqlEscape(guid) + "',项目名称='" + SqlEscape(dr["项目名称"]?.ToString()) + "',二级部门名称='" + SqlEscape(dr["二级部门名称"]?.ToString()) + "' where xmguid='" + SqlEscape(dr["guid"]?.ToString()) + "' and (状态 is null or 状态='待提交' or 状态='驳回') " + ajh;
-                string sqlWJ = "update AMS_Document_WJ set xmguid='" + SqlEscape(guid) + "',项目名称='" + SqlEscape(dr["项目名称"]?.ToString()) + "',二级部门名称='" + SqlEscape(dr["二级部门名称"]?.ToString()) + "' where xmguid='" + SqlEscape(dr["guid"]?.ToString()) + "' and (状态 is null or 状态='待提交' or 状态='驳回') " + wjbh;
+                string repeatAJWhere = BeforeMergePro_AJ(guid, dr["guid"].ToString());
+                string repeatWJWhere = BeforeMergePro_WJ(guid, dr["guid"].ToString());
+                string sqlAJ = "update AMS_Document_AJ set xmguid='" + SqlEscape(guid) + "',项目名称='" + SqlEscape(dr["项目名称"]?.ToString()) + "',二级部门名称='" + SqlEscape(dr["二级部门名称"]?.ToString()) + "' where xmguid='" + SqlEscape(dr["guid"]?.ToString()) + "' and (状态 is null or 状态='待提交' or 状态='驳回') " + repeatAJWhere;
+                string sqlWJ = "update AMS_Document_WJ set xmguid='" + SqlEscape(guid) + "',项目名称='" + SqlEscape(dr["项目名称"]?.ToString()) + "',二级部门名称='" + SqlEscape(dr["二级部门名称"]?.ToString()) + "' where xmguid='" + SqlEscape(dr["guid"]?.ToString()) + "' and (状态 is null or 状态='待提交' or 状态='驳回') " + repeatWJWhere;
                 string sqlYJ = "update AMS_Document_YJ set xmguid='" + SqlEscape(guid) + "',项目名称='" + SqlEscape(dr["项目名称"]?.ToString()) + "',二级部门名称='" + SqlEscape(dr["二级部门名称"]?.ToString()) + "' where xmguid='" + SqlEscape(dr["guid"]?.ToString()) + "' and (状态 is null or 状态='待提交' or 状态='驳回') ";
                 int value = DBUtility.SQLCommon.ExecuteSQL(sqlAJ);
                 value += DBUtility.SQLCommon.ExecuteSQL(sqlWJ);
                 value += DBUtility.SQLCommon.ExecuteSQL(sqlYJ);
-                if (wjbh != "") isRepeat = REPEAT_WJ;
-                if (ajh != "") isRepeat = REPEAT_AJ;
+                if (repeatWJWhere != "") isRepeat = REPEAT_WJ;
+                if (repeatAJWhere != "") isRepeat = REPEAT_AJ;
             }
             else
             {
@@ -1849,8 +1843,7 @@ namespace CalroTra
             string tempWhere = " where XMguid='" + SqlEscape(XMguid) + "' and 移交单编号='" + SqlEscape(yjdbh) + "'";
             string sqlcyj = "update AMS_Document_YJ set 文件数=(select COUNT(*) from AMS_Document_WJ " + tempWhere + " and ISNULL(ajguid,'')='')," +
                 "案卷数=(select COUNT(*) from AMS_Document_AJ " + tempWhere + ") " + tempWhere;
-            long count = DBUtility.SQLCommon.ExecuteSQL(sqlcyj);
-            return count;
+            return DBUtility.SQLCommon.ExecuteSQL(sqlcyj);
         }
         /// <summary>
         /// 更新统计单位进度的数量统计(案卷数，文件数) 
@@ -1889,8 +1882,7 @@ namespace CalroTra
             string tempWhere = " where XMguid='" + SqlEscape(XMguid) + "' and 移交单编号='" + SqlEscape(yjdbh) + "'";
             string sqlcyj = "update AMS_Document_YJ set 文件数=(select COUNT(*) from AMS_Document_WJ " + tempWhere + " and ISNULL(ajguid,'')='')," +
                 "案卷数=(select COUNT(*) from AMS_Document_AJ " + tempWhere + ") " + tempWhere;
-            long count = DBUtility.SQLCommon.ExecuteSQL(sqlcyj);
-            return count;
+            return DBUtility.SQLCommon.ExecuteSQL(sqlcyj);
         }
         /// <summary>
         /// 更新统计单位进度的数量统计(案卷数，文件数) 
@@ -1922,8 +1914,7 @@ namespace CalroTra
             string tempWhere = " where AJguid='" + SqlEscape(AJguid) + "' ";
             string sqlca = "update AMS_Document_AJ set 总页数=(select sum(页数) from AMS_Document_WJ " + tempWhere + "),文件数=(select COUNT(*) from AMS_Document_WJ " + tempWhere + ") " +
                 tempWhere + " and (状态 is null or 状态='待提交' or 状态='驳回')";
-            long count = DBUtility.SQLCommon.ExecuteSQL(sqlca);
-            return count;
+            return DBUtility.SQLCommon.ExecuteSQL(sqlca);
         }
         #endregion
         #region 日志页面所用查询
