@@ -14,11 +14,11 @@ namespace QuaneMex.ProjClass
     {
         public static Dictionary<string, string> dcPerson = new Dictionary<string, string>();
 
-        public static void UpdateContactPerson(string personGUID, string personName)
+        public static void UpdateContactPerson(string personID, string personName)
         {
             // Overwrites or adds an entry, so a renamed contact shows the new name without
             // reloading the whole cache.
-            dcPerson[personGUID] = personName;
+            dcPerson[personID] = personName;
         }
         private static void Init()
         {
