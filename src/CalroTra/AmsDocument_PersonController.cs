@@ -1164,7 +1164,7 @@ namespace CalroTra
             {
                 string type = F("type");
                 //移交单编号
-                string wjh = F("yjdbh");
+                string yjdbh = F("yjdbh");
                 long count = 0;
                 if (type.ToUpper() == "ALL" || type == "")
                 {
@@ -1172,7 +1172,7 @@ namespace CalroTra
                 }
                 else if (type.ToUpper() == "YJD")
                 {
-                    count = countYJDNumber(wjh);
+                    count = countYJDNumber(yjdbh);
                 }
                 return msg(true, count.ToString());
             }
