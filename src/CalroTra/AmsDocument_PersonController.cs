@@ -1189,8 +1189,8 @@ namespace CalroTra
         public long countYJD()
         {
             long count = 0;
-            string updataSql = "select distinct(移交单编号) from AMS_Document_YJ where( (isnull(状态,'')='' or 状态='待提交' or 状态='驳回' ) and 创建人='" + um.UserName + "')";
-            DataSet ds = SQLCommon.DataSetSQL(updataSql);
+            string selectSql = "select distinct(移交单编号) from AMS_Document_YJ where( (isnull(状态,'')='' or 状态='待提交' or 状态='驳回' ) and 创建人='" + um.UserName + "')";
+            DataSet ds = SQLCommon.DataSetSQL(selectSql);
 
             if (dbIsNull(ds))
                 return count;
