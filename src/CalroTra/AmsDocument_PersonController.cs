@@ -2278,18 +2278,18 @@ namespace CalroTra
         [HttpPost]
         public string GetMJ()
         {
-            var debugValue = "[{\"id\":\"非密\",\"text\":\"非密\"},{\"id\":\"内部\",\"text\":\"内部\"},{\"id\":\"秘密\",\"text\":\"秘密\"},{\"id\":\"机密\",\"text\":\"机密\"}]";
+            var returnValue = "[{\"id\":\"非密\",\"text\":\"非密\"},{\"id\":\"内部\",\"text\":\"内部\"},{\"id\":\"秘密\",\"text\":\"秘密\"},{\"id\":\"机密\",\"text\":\"机密\"}]";
             if (SystemCodeInfo.DefaultCshuxing != null && SystemCodeInfo.DefaultCshuxing["MJ"] != null)
             {
-                debugValue = "";
+                returnValue = "";
                 foreach (cJieDian jieDian in SystemCodeInfo.DefaultCshuxing["MJ"].JieDians)
                 {
-                    debugValue += $"{{\"id\":\"{jieDian.Doc}\",\"text\":\"{jieDian.Doc}\"}},";
+                    returnValue += $"{{\"id\":\"{jieDian.Doc}\",\"text\":\"{jieDian.Doc}\"}},";
                 }
-                debugValue = $"[{debugValue.TrimEnd(',')}]";
+                returnValue = $"[{returnValue.TrimEnd(',')}]";
             }
 
-            return debugValue;
+            return returnValue;
         }
 
 
