@@ -2126,9 +2126,9 @@ namespace CalroTra
 
             if (id == "00")
             {
-                string[] yjdbmValue = { um.UserName, "kjdayj", audit, time };
-                string[] yjdbmName = { "auditman", "auditname", "auditgreen", "audittime" };
-                long saveToDB = SQLCommon.AddDataInfo(yjdbmName, yjdbmValue, "auditgreen", "ID", "");
+                string[] auditValues = { um.UserName, "kjdayj", audit, time };
+                string[] auditFields = { "auditman", "auditname", "auditgreen", "audittime" };
+                long saveToDB = SQLCommon.AddDataInfo(auditFields, auditValues, "auditgreen", "ID", "");
                 if (saveToDB > 0)
                 {
                     return msg(true, "");
