@@ -184,8 +184,7 @@ namespace CalroTra
             jsondata["um_department"] = um.Department;
             jsondata["um_erDepartment"] = um.二级部门名称;
             jsondata["um_userName"] = um.UserName;
-            string returnValue = JSON.Encode(jsondata);
-            return returnValue;
+            return JSON.Encode(jsondata);
         }
         /// <summary>
         /// 删除前检测是否可用删除
@@ -1216,8 +1215,7 @@ namespace CalroTra
             string where = $" where 创建人='{um.UserName}' and 移交单编号='{SqlText(yjdbh)}'";
             string updateSql = $"update AMS_Document_YJ set 文件数=(select COUNT(*) " +
                 $"from AMS_Document_WJ {where}) {where}";
-            long count = SQLCommon.ExecuteSQL(updateSql);
-            return count;
+            return SQLCommon.ExecuteSQL(updateSql);
         }
         #endregion
 
@@ -1440,8 +1438,7 @@ namespace CalroTra
 
             Hashtable jsondata = new Hashtable();
             jsondata["data"] = combo;
-            string returnValue = JSON.Encode(jsondata);
-            return returnValue;
+            return JSON.Encode(jsondata);
         }
         /// <summary>
         ///  获取当前密级设定中密级以下的密级信息
@@ -2008,8 +2005,7 @@ namespace CalroTra
                 }
             }
             #endregion
-            string where2 = $"and 创建人='{um.UserName}'";
-            sqlwhere = $"{sqlwhere}{where2}";
+            sqlwhere = $"{sqlwhere}and 创建人='{um.UserName}'";
             if (type == "yjdwj")
             {
                 if (yjdbh != "")
@@ -2491,14 +2487,12 @@ namespace CalroTra
                 {
                     if (!colNameForDb.ContainsKey(key))
                         continue;
-                    string Key = key;
-                    if (!colNameForDb.Keys.Contains(Key))
+                    if (!colNameForDb.Keys.Contains(key))
                     {
                         continue;
                     }
 
-                    string tmValue = dic[key];
-                    dr[Key] = tmValue;
+                    dr[key] = dic[key];
                 }
                 dr["guid"] = Guid.NewGuid().ToString();
                 dr["创建人"] = um.UserName;
