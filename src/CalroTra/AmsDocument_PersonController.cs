@@ -184,8 +184,7 @@ namespace CalroTra
             jsondata["um_department"] = um.Department;
             jsondata["um_erDepartment"] = um.二级部门名称;
             jsondata["um_userName"] = um.UserName;
-            string returnValue = JSON.Encode(jsondata);
-            return returnValue;
+            return JSON.Encode(jsondata);
         }
         /// <summary>
         /// 删除前检测是否可用删除
@@ -1164,7 +1163,7 @@ namespace CalroTra
             {
                 string type = F("type");
                 //移交单编号
-                string wjh = F("yjdbh");
+                string yjdbh = F("yjdbh");
                 long count = 0;
                 if (type.ToUpper() == "ALL" || type == "")
                 {
@@ -1172,7 +1171,7 @@ namespace CalroTra
                 }
                 else if (type.ToUpper() == "YJD")
                 {
-                    count = countYJDNumber(wjh);
+                    count = countYJDNumber(yjdbh);
                 }
                 return msg(true, count.ToString());
             }
@@ -1189,8 +1188,8 @@ namespace CalroTra
         public long countYJD()
         {
             long count = 0;
-            string updataSql = "select distinct(移交单编号) from AMS_Document_YJ where( (isnull(状态,'')='' or 状态='待提交' or 状态='驳回' ) and 创建人='" + um.UserName + "')";
-            DataSet ds = SQLCommon.DataSetSQL(updataSql);
+            string selectSql = "select distinct(移交单编号) from AMS_Document_YJ where( (isnull(状态,'')='' or 状态='待提交' or 状态='驳回' ) and 创建人='" + um.UserName + "')";
+            DataSet ds = SQLCommon.DataSetSQL(selectSql);
 
             if (dbIsNull(ds))
                 return count;
@@ -1216,8 +1215,7 @@ namespace CalroTra
             string where = $" where 创建人='{um.UserName}' and 移交单编号='{SqlText(yjdbh)}'";
             string updateSql = $"update AMS_Document_YJ set 文件数=(select COUNT(*) " +
                 $"from AMS_Document_WJ {where}) {where}";
-            long count = SQLCommon.ExecuteSQL(updateSql);
-            return count;
+            return SQLCommon.ExecuteSQL(updateSql);
         }
         #endregion
 
@@ -1440,8 +1438,7 @@ namespace CalroTra
 
             Hashtable jsondata = new Hashtable();
             jsondata["data"] = combo;
-            string returnValue = JSON.Encode(jsondata);
-            return returnValue;
+            return JSON.Encode(jsondata);
         }
         /// <summary>
         ///  获取当前密级设定中密级以下的密级信息
@@ -2008,8 +2005,7 @@ namespace CalroTra
                 }
             }
             #endregion
-            string where2 = $"and 创建人='{um.UserName}'";
-            sqlwhere = $"{sqlwhere}{where2}";
+            sqlwhere = $"{sqlwhere}and 创建人='{um.UserName}'";
             if (type == "yjdwj")
             {
                 if (yjdbh != "")
@@ -2126,9 +2122,9 @@ namespace CalroTra
 
             if (id == "00")
             {
-                string[] yjdbmValue = { um.UserName, "kjdayj", audit, time };
-                string[] yjdbmName = { "auditman", "auditname", "auditgreen", "audittime" };
-                long saveToDB = SQLCommon.AddDataInfo(yjdbmName, yjdbmValue, "auditgreen", "ID", "");
+                string[] auditValues = { um.UserName, "kjdayj", audit, time };
+                string[] auditFields = { "auditman", "auditname", "auditgreen", "audittime" };
+                long saveToDB = SQLCommon.AddDataInfo(auditFields, auditValues, "auditgreen", "ID", "");
                 if (saveToDB > 0)
                 {
                     return msg(true, "");
@@ -2278,18 +2274,18 @@ namespace CalroTra
         [HttpPost]
         public string GetMJ()
         {
-            var debugValue = "[{\"id\":\"非密\",\"text\":\"非密\"},{\"id\":\"内部\",\"text\":\"内部\"},{\"id\":\"秘密\",\"text\":\"秘密\"},{\"id\":\"机密\",\"text\":\"机密\"}]";
+            var returnValue = "[{\"id\":\"非密\",\"text\":\"非密\"},{\"id\":\"内部\",\"text\":\"内部\"},{\"id\":\"秘密\",\"text\":\"秘密\"},{\"id\":\"机密\",\"text\":\"机密\"}]";
             if (SystemCodeInfo.DefaultCshuxing != null && SystemCodeInfo.DefaultCshuxing["MJ"] != null)
             {
-                debugValue = "";
+                returnValue = "";
                 foreach (cJieDian jieDian in SystemCodeInfo.DefaultCshuxing["MJ"].JieDians)
                 {
-                    debugValue += $"{{\"id\":\"{jieDian.Doc}\",\"text\":\"{jieDian.Doc}\"}},";
+                    returnValue += $"{{\"id\":\"{jieDian.Doc}\",\"text\":\"{jieDian.Doc}\"}},";
                 }
-                debugValue = $"[{debugValue.TrimEnd(',')}]";
+                returnValue = $"[{returnValue.TrimEnd(',')}]";
             }
 
-            return debugValue;
+            return returnValue;
         }
 
 
@@ -2491,14 +2487,12 @@ namespace CalroTra
                 {
                     if (!colNameForDb.ContainsKey(key))
                         continue;
-                    string Key = key;
-                    if (!colNameForDb.Keys.Contains(Key))
+                    if (!colNameForDb.Keys.Contains(key))
                     {
                         continue;
                     }
 
-                    string tmValue = dic[key];
-                    dr[Key] = tmValue;
+                    dr[key] = dic[key];
                 }
                 dr["guid"] = Guid.NewGuid().ToString();
                 dr["创建人"] = um.UserName;
