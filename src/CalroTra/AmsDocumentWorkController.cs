@@ -902,7 +902,7 @@ namespace CalroTra
             string type = Q("type");
             DataSet ds = null;
             string name = EvraroWeb.Server.UrlDecode(this.F("name"));
-            string txm = EvraroWeb.Server.UrlDecode(this.F("user"));
+            string borrowerUsername = EvraroWeb.Server.UrlDecode(this.F("user"));
             string bmcode = EvraroWeb.Server.UrlDecode(this.F("bmcode"));
             string bmname = EvraroWeb.Server.UrlDecode(this.F("bmname"));
             string defaultinfo = " and ID=-1 ";
@@ -945,7 +945,7 @@ namespace CalroTra
                         //同按条码借出：本二级部门，已审核的只借给申请人
                         defaultinfo += " and 二级部门代码=@二级部门代码 and (isnull(状态,'') not in ('已借阅','已审核','借阅审核中','已移交') or (状态='已审核' and (select top 1 aj.借出人username from AMS_Document_jieyue aj,AMS_Document_WJ_apply awa where aj.PGguid=awa.GUID and 是否归还!='是' and aj.wjguid=AMS_Document_WJ.guid)=@借出人username))";
                         list.Add(new SqlParameter("@二级部门代码", um.二级部门代码));
-                        list.Add(new SqlParameter("@借出人username", txm));
+                        list.Add(new SqlParameter("@借出人username", borrowerUsername));
                     break;
                 case "borrow":
                     defaultinfo = " and 条码=@条码";
@@ -970,7 +970,7 @@ namespace CalroTra
                             if (ds_zjck == null || ds_zjck.Tables.Count == 0 || ds_zjck.Tables[0].Rows.Count == 0)
                             {
                                 return this.msg(false, "该文件当前无法被借出");
-                            }else if (ds_zjck.Tables[0].Rows[0]["借出人username"].ToString() != txm)
+                            }else if (ds_zjck.Tables[0].Rows[0]["借出人username"].ToString() != borrowerUsername)
                             {
                                 return this.msg(false, "该文件当前无法被借出");
                             }
@@ -1003,7 +1003,7 @@ namespace CalroTra
                     pairs.Add("密级", rowj["密级"].ToString());
                     pairs.Add("条码", rowj["条码"].ToString());
                     pairs.Add("借出人", name);
-                    pairs.Add("借出人username", txm);
+                    pairs.Add("借出人username", borrowerUsername);
                     pairs.Add("借出人二级部门代码", bmcode);
                     pairs.Add("借出人二级部门", bmname);
                     pairs.Add("借出时间", time.ToString("yyyy-MM-dd HH:mm:ss.fff"));
