@@ -239,15 +239,15 @@ namespace CalroTra
             InsertLog(um, IP, "项目查询", "使用条件检索，并查看了" + result + "条数据中的" + ds.Tables[0].Rows.Count + "条，主查询条件：" + defaultinfo + ",辅助条件：" + logmsg, sqlwhere);
 
             #region 添加列
-            DataSet setDataSe = DBUtility.SQLCommon.ExecDataSetSQLScript("select * from AMS_Document_WJ_select where username=@username and 二级部门代码=@二级部门代码", new SqlParameter("@username", SessionUserName), new SqlParameter("@二级部门代码", um.二级部门代码));
+            DataSet dsSelect = DBUtility.SQLCommon.ExecDataSetSQLScript("select * from AMS_Document_WJ_select where username=@username and 二级部门代码=@二级部门代码", new SqlParameter("@username", SessionUserName), new SqlParameter("@二级部门代码", um.二级部门代码));
             List<string> selectID = new List<string>();
-            if (setDataSe == null || setDataSe.Tables.Count == 0 || setDataSe.Tables[0].Rows.Count == 0)
+            if (dsSelect == null || dsSelect.Tables.Count == 0 || dsSelect.Tables[0].Rows.Count == 0)
             {
 
             }
             else
             {
-                foreach (DataRow row in setDataSe.Tables[0].Rows)
+                foreach (DataRow row in dsSelect.Tables[0].Rows)
                 {
                     selectID.Add(row["selectID"].ToString());
                 }
