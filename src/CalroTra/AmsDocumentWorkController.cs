@@ -1196,7 +1196,6 @@ namespace CalroTra
                     row["操作"] = "<img  align=absmiddle  border=0  src=/ext/resources/ext-theme-classic/images/icons/fam/cross.gif style=cursor:pointer;  onclick=Del('" + row["jyID"]?.ToString() + "'," + taskID + ") alt=删除  title=删除 />";
                 else
                     row["操作"] = "<img  align=absmiddle  border=0  src=/ext/resources/ext-theme-classic/images/icons/fam/cross.gif style=cursor:pointer;   alt=删除  title=删除 />";
-                    string aa = @disdd;
 
 
                     row.EndEdit();
