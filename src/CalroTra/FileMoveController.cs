@@ -17,8 +17,7 @@ namespace CalroTra
             table["um_department"] = um.Department;
             table["um_erDepartment"] = um.二级部门名称;
             table["um_userName"] = um.UserName;
-            string tableJson = Test.JSON.Encode(table);
-            return tableJson;
+            return Test.JSON.Encode(table);
         }
         [HttpPost]
         public string setWjChange()
