@@ -16,12 +16,12 @@ namespace AmsDocument_bm
         /// <summary>
         /// 四个字典都是 别名 → 列名，按显示顺序：全部列、列表列、可排序列、可查询列
         /// </summary>
-        public bool GetBM(string ejbmdm, string userName, string tableName, out Dictionary<string, string> dbm, out Dictionary<string, string> map2, out Dictionary<string, string> sort, out Dictionary<string, string> map4, out string msg)
+        public bool GetBM(string ejbmdm, string userName, string tableName, out Dictionary<string, string> dbm, out Dictionary<string, string> list, out Dictionary<string, string> sort, out Dictionary<string, string> search, out string msg)
         {
             dbm = new Dictionary<string, string>();
-            map2 = new Dictionary<string, string>();
+            list = new Dictionary<string, string>();
             sort = new Dictionary<string, string>();
-            map4 = new Dictionary<string, string>();
+            search = new Dictionary<string, string>();
             msg = "";
             DataSet data = SQLCommon.ExecDataSetSQLScript("select *, (case when 登录名<>'' then 2 else 0 end) + (case when 二级部门代码<>'' then 1 else 0 end) as 级别 from AMS_BMCOL where 表名=@表名 and 二级部门代码 in ('', @二级部门代码) and 登录名 in ('', @登录名) order by 级别 desc, 排序号",
                 new SqlParameter("@表名", tableName ?? ""), new SqlParameter("@二级部门代码", ejbmdm ?? ""), new SqlParameter("@登录名", userName ?? ""));
@@ -39,7 +39,7 @@ namespace AmsDocument_bm
                     continue;
                 }
                 dbm.Add(bm, row["列名"].ToString());
-                map2.Add(bm, row["列名"].ToString());
+                list.Add(bm, row["列名"].ToString());
                 width[bm] = row["宽度"].ToString();
                 align[bm] = row["对齐"].ToString();
                 if (row["可排序"].ToString() == "1")
@@ -48,7 +48,7 @@ namespace AmsDocument_bm
                 }
                 if (row["可查询"].ToString() == "1")
                 {
-                    map4.Add(bm, row["列名"].ToString());
+                    search.Add(bm, row["列名"].ToString());
                 }
             }
             return true;
