@@ -1256,8 +1256,8 @@ namespace CalroTra
                 }
                 if (w.属性 == "知会")
                 {
-                    IDAL.WorkFlow.WorkFlowTask_ID les = new IDAL.WorkFlow.WorkFlowTask_ID();
-                    les.UpdateWorkStatus("1", w.ID.ToString());
+                    IDAL.WorkFlow.WorkFlowTask_ID taskDal = new IDAL.WorkFlow.WorkFlowTask_ID();
+                    taskDal.UpdateWorkStatus("1", w.ID.ToString());
                     w.Workstatus = 1;
                 }
                 if (w.Workstatus == 2 || w.Workstatus == 3)

@@ -1717,7 +1717,7 @@ namespace CalroTra
             colname = (colname + wq.Colname).TrimEnd(',');
             colname = "[" + colname + "]";
 
-            int pagesize = getPageSize(cConnext.Request.Path, 0);
+            int pagesize = getPageSize(HttpContext.Request.Path, 0);
             string openTab = "false";
             string btshezhi = "reshbtdis:false,reshbttxt:'刷新',newworkbtdis:true,newworkbttxt:''";
             string pars = "{success:true,btinfo:{" + btshezhi + "},sys:{openTab:" + openTab + "},info:{url:'/AmsDocument_Person/getml_Log?type=" + type + "&guid=" + guid + "',pagesize:" + pagesize + ",colname:" + colname + "}}";
@@ -1901,7 +1901,7 @@ namespace CalroTra
             colname = (colname + wq.Colname).TrimEnd(',');
             colname = "[" + colname + "]";
 
-            int pagesize = getPageSize(cConnext.Request.Path, 0);
+            int pagesize = getPageSize(HttpContext.Request.Path, 0);
             string openTab = "false";
             string btshezhi = "reshbtdis:false,reshbttxt:'刷新',newworkbtdis:true,newworkbttxt:''";
             string pars = "{success:true,btinfo:{" + btshezhi + "},sys:{openTab:" + openTab + "},info:{url:'/AmsDocument_Person/getml_SeeDel?type=" + type + "&guid=" + guid + "',pagesize:" + pagesize + ",colname:" + colname + "}}";

@@ -61,11 +61,6 @@ namespace WebPage.Page
             get { return ""; }
         }
 
-        public HttpContext cConnext
-        {
-            get { return HttpContext; }
-        }
-
         public string msgno
         {
             get { return msg(false, "没有数据"); }
